@@ -1,0 +1,7 @@
+namespace HibernatingRhinos.Profiler.Client.Connections
+{
+	public enum AlertType {
+		Information,
+		Error
+	}
+}

@@ -1,0 +1,14 @@
+/*
+ * Code-behind for the reconnect view, whose markup shows an exception message control.
+ */
+using System.Windows.Controls;
+
+namespace HibernatingRhinos.Profiler.Client.Connections
+{
+    public partial class ReconnectToProductionView : UserControl
+    {
+        public ReconnectToProductionView()
+        {
+        }
+    }
+}

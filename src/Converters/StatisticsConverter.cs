@@ -1,0 +1,41 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Data;
+
+namespace HibernatingRhinos.Profiler.Client.Converters
+{
+    public class StatisticsConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var enumerable = value as IEnumerable;
+            if (enumerable != null && !(value is string))
+                return enumerable.Cast<object>().Count() + " items";
+            var timeSpan = value as TimeSpan?;
+            if (timeSpan != null)
+                return ToHumanTimeString(timeSpan.GetValueOrDefault(), 2);
+            return value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        private static string ToHumanTimeString(TimeSpan span, int significantDigits = 3)
+        {
+            var format = "G" + significantDigits;
+            if (span.TotalMilliseconds < 1000)
+                return span.TotalMilliseconds.ToString(format) + " ms";
+            if (span.TotalSeconds < 60)
+                return span.TotalSeconds.ToString(format) + " sec";
+            if (span.TotalMinutes < 60)
+                return span.TotalMinutes.ToString(format) + " min";
+            if (span.TotalHours < 24)
+                return span.TotalHours.ToString(format) + " hours";
+            return span.TotalDays.ToString(format) + " days";
+        }
+    }
+}

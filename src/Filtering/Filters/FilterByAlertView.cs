@@ -1,0 +1,10 @@
+namespace HibernatingRhinos.Profiler.Client.Filtering.Filters
+{
+	public partial class FilterByAlertView
+	{
+		public FilterByAlertView()
+		{
+			InitializeComponent();
+		}
+    }
+}

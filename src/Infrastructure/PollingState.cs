@@ -1,0 +1,9 @@
+namespace HibernatingRhinos.Profiler.Client.Infrastructure
+{
+    public enum PollingState
+    {
+        Polling,
+        NotFinalized,
+        Finalized
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using HibernatingRhinos.Profiler.BackEnd.Bridge;
+
+namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+{
+	[Serializable]
+	public class FilterByNonDDLStatements : AbstractFilter
+	{
+		public override bool IsValid
+		{
+			get { return true; }
+		}
+
+		public override string ToolTip
+		{
+			get { return "Statements which are not DDL."; }
+		}
+
+		public override bool IsValidStatement(IFilterableStatementSnapshot snapshot)
+		{
+			return snapshot.IsDDL == false;
+		}
+	}
+}

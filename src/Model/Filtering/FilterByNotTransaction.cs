@@ -1,0 +1,25 @@
+using System;
+using HibernatingRhinos.Profiler.BackEnd.Bridge;
+using HibernatingRhinos.Profiler.Client.Model.Statements;
+
+namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+{
+	[Serializable]
+	public class FilterByNotTransaction : AbstractFilter
+	{
+		public override bool IsValid
+		{
+			get { return true; }
+		}
+
+		public override string ToolTip
+		{
+			get { return "The statement is not a transaction."; }
+		}
+
+		public override bool IsValidStatement(IFilterableStatementSnapshot snapshot)
+		{
+			return snapshot.IsTransaction == false;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using HibernatingRhinos.Profiler.BackEnd.Bridge;
+
+namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+{
+	[Serializable]
+	public class FilterBySessionWithStatements : AbstractFilter
+	{
+		public override bool IsValid
+		{
+			get { return true; }
+		}
+
+		public override string ToolTip
+		{
+			get { return "[[sessions]] with statements."; }
+		}
+
+		public override bool IsValidSession(IFilterableSessionSnapshot snapshot)
+		{
+			return snapshot.StatementCount > 0;
+		}
+
+		public override bool IsValidStatement(IFilterableStatementSnapshot snapshot)
+		{
+            if (snapshot.SessionStatementCount == -1)
+                return true;
+
+            return snapshot.SessionStatementCount > 0;
+		}
+	}
+}

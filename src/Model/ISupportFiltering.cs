@@ -1,0 +1,10 @@
+using System;
+
+namespace HibernatingRhinos.Profiler.Client.Model
+{
+	public interface ISupportFiltering
+	{
+		bool FilteringSupported { get; }
+		void CallWhenFilteringSupportedChanged(Action action);
+	}
+}

@@ -1,0 +1,9 @@
+namespace HibernatingRhinos.Profiler.Client.Model
+{
+    public enum PollingState
+    {
+        Polling,
+        NotFinalized,
+        Finalized
+    }
+}

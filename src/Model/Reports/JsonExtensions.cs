@@ -1,0 +1,24 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.IO;
+
+namespace HibernatingRhinos.Profiler.Client.Model.Reports
+{
+	public static class JsonExtensions
+	{
+        [CLSCompliant(false)]
+        public static void WriteJson(this JToken obj, TextWriter writer)
+		{
+			var jsonWriter = new JsonTextWriter(writer)
+			{
+				Indentation = 1,
+				IndentChar = '\t',
+				Formatting = Formatting.Indented
+			};
+			obj.WriteTo(jsonWriter);
+			jsonWriter.Flush();
+			writer.Flush();
+		}
+	}
+}

@@ -1,0 +1,371 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Collections.ObjectModel;
+using HibernatingRhinos.Profiler.BackEnd;
+using HibernatingRhinos.Profiler.BackEnd.Bridge;
+using HibernatingRhinos.Profiler.BackEnd.Extensions;
+using HibernatingRhinos.Profiler.BackEnd.Messages;
+using HibernatingRhinos.Profiler.Client.Converters;
+using HibernatingRhinos.Profiler.Client.Infrastructure;
+using System.Diagnostics;
+using HibernatingRhinos.Profiler.Appender.StackTraces;
+using HibernatingRhinos.Profiler.BackEnd.ModelBuilding;
+using HibernatingRhinos.Profiler.BackEnd.Profiles;
+
+namespace HibernatingRhinos.Profiler.Client.Model.Statements
+{
+	[Serializable]
+	[DebuggerDisplay("{Text}")]
+	public class StatementModel : SelectionBase, IStatementModel, IFilterableStatementSnapshot, INotifyPropertyChanged
+	{
+		private IEnumerable<IStatementModel> children;
+		private IStatementModel rootStatement;
+		StatementSnapshot snapshot;
+		string shortUrl;
+		private bool multiSelection;
+
+		public StatementModel(StatementSnapshot snapshot)
+		{
+			Alerts = new ObservableCollection<StatementAlert>();
+			UpdateWith(snapshot);
+		}
+
+		public IEnumerable<IStatementModel> Children
+		{
+			set
+			{
+				if (children != null)
+					children.ForEach(x => x.UnrootStatement());
+				children = value;
+				if (children == null)
+					return;
+				children.ForEach(x => x.RootStatement(this));
+			}
+		}
+		public Guid SessionId { get { return snapshot.SessionId; } }
+		public bool CanJumpToSession { get; set; }
+
+		public bool IsAggregate { get; set; }
+
+		#region IStatementModel Members
+
+		public Guid Id
+		{
+			get { return snapshot.StatementId; }
+		}
+
+		public int[] CountOfRows
+		{
+			get { return snapshot.CountOfRows; }
+		}
+
+		public string RowCountDescription
+		{
+			get { return CountOfRowsConverter.Write(CountOfRows); }
+		}
+
+		public string CountOfRowsText
+		{
+			get
+			{
+				if (Profile.Current.Supports(SupportedFeatures.ManagedIdentifers))
+				{
+					var converted = new CountOfRowsConverter().Convert(
+						CountOfRows,
+						typeof(string),
+						null,
+						CultureInfo.CurrentCulture);
+					return string.Format("See the {0} row(s) resulting from this statement.",
+					                     converted);
+				}
+				else
+				{
+					return "See the row(s) resulting from this statement.";
+				}
+			}
+		}
+
+		public IEnumerable<DisplayParameter> Parameters
+		{
+			get
+			{
+				return snapshot.Parameters.Where(x=>x!=null).Select(x => new DisplayParameter
+				{
+					Name = x.Name,
+					Value = x.Value,
+					Type = x.Type
+				});
+			}
+		}
+
+		public ObservableCollection<StatementAlert> Alerts { get; private set; }
+
+		public DateTime Timestamp
+		{
+			get { return snapshot.Timestamp; }
+		}
+
+		public bool HasWarnings
+		{
+			get { return Alerts.Any(x => x.Severity == Severity.Error); }
+		}
+
+		public bool HasSuggestions
+		{
+			get { return Alerts.Any(x => x.Severity == Severity.PotentialIssue); }
+		}
+
+		public int AlertsSeverity
+		{
+			get { return Alerts.Sum(statementAlert => (int) statementAlert.Severity); }
+		}
+
+		public StackTraceInfo StackTrace
+		{
+			get { return snapshot.StackTrace; }
+		}
+
+		public QueryDurationModel DurationModel
+		{
+			get { return new QueryDurationModel(snapshot.Duration); }
+		}
+
+		public string Text
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(Prefix))
+					return FormattedSql;
+
+				return Prefix + Environment.NewLine + FormattedSql;
+			}
+		}
+
+		public string FormattedSql
+		{
+			get { return snapshot.FormattedSql; }
+		}
+
+		public string ShortText
+		{
+			get { return Prefix + snapshot.ShortSql; }
+		}
+
+		public string Url
+		{
+			get { return snapshot.Url; }
+		}
+
+		public bool CanExecuteQuery
+		{
+			get { return snapshot.CanExecuteQuery; }
+		}
+
+		public bool IsSelectStatement
+		{
+			get { return snapshot.IsSelectStatement; }
+		}
+
+		public string RawSql
+		{
+			get { return snapshot.RawSql; }
+		}
+
+		public QueryDuration Duration
+		{
+			get { return snapshot.Duration; }
+		}
+
+		public bool IsCached
+		{
+			get { return snapshot.IsCached; }
+		}
+
+		public bool IsDDL
+		{
+			get { return snapshot.IsDDL; }
+		}
+
+		public StatementSnapshot Snapshot
+		{
+			get { return snapshot; }
+		}
+
+		public bool IsTransaction
+		{
+			get { return snapshot.IsTransaction; }
+		}
+
+		public int SessionStatementCount
+		{
+			get { return snapshot.SessionStatementCount; }
+		}
+
+		public string OrmError
+		{
+			get { return snapshot.OrmError; }
+		}
+
+		public SolutionItem ErrorSolution
+		{
+			get { return snapshot.ErrorSolution; }
+		}
+
+		#endregion
+
+		public bool UpdateWith(StatementSnapshot statementSnapshot)
+		{
+			if (statementSnapshot.Equals(snapshot))
+				return false;
+
+			snapshot = statementSnapshot;
+
+			Alerts.Clear();
+			foreach (var alert in snapshot.Alerts)
+			{
+				Alerts.Add(new StatementAlert(alert, this));
+			}
+
+			NotifyOfPropertyChange("");
+			return true;
+		}
+
+		public bool MatchWith(IStatementModel statement)
+		{
+			if (RawSql != statement.RawSql) return false;
+			if (IsCached != statement.IsCached) return false;
+			var parms = Parameters.ToArray();
+			var parameters = statement.Parameters.ToArray();
+			if (parms.Length != parameters.Length) return false;
+			for (var i = 0; i < parms.Length; i++)
+			{
+				if (parms[i].Name != parameters[i].Name) return false;
+				if (parms[i].Value != parameters[i].Value) return false;
+			}
+			return true;
+		}
+
+		public void UnrootStatement()
+		{
+			rootStatement = null;
+			if (children != null)
+				children.ForEach(x => x.UnrootStatement());
+		}
+
+		public void RootStatement(IStatementModel statement)
+		{
+			rootStatement = statement;
+		}
+
+        public void CopyToClipboard()
+        {
+            if (rootStatement != null)
+            {
+                rootStatement.CopyToClipboard();
+            }
+            else
+                SafeClipboard.SetText(Text);
+        }
+
+        public void CopyParametersToClipboard()
+        {
+            if (Parameters == null || !Parameters.Any()) return;
+            var sb = string.Empty;
+            foreach (var parameter in Parameters)
+                sb += parameter.Name + ": " + parameter.Value + Environment.NewLine;
+            
+            sb = sb.Remove(sb.LastIndexOf(Environment.NewLine));
+            SafeClipboard.SetText(sb);
+        }
+
+		public string ShortUrl
+		{
+			get
+			{
+				if (!string.IsNullOrEmpty(shortUrl))
+				{
+					return shortUrl;
+				}
+
+				return Url;
+			}
+			set
+			{
+				shortUrl = value;
+				NotifyOfPropertyChange("ShortUrl");
+			}
+		}
+
+		public string Prefix
+		{
+			get { return snapshot.Prefix; }
+		}
+
+		public bool MultiSelection
+		{
+			get { return multiSelection; }
+			set
+			{
+				multiSelection = value;
+				NotifyOfPropertyChange("MultiSelection");
+			}
+		}
+		
+		public void ShortenUrl(int maxLength)
+		{
+			if (Url.Length > maxLength)
+			{
+				var urlSections = Url.Split('/');
+				var newUrl = new StringBuilder("...");
+
+				var firstParts = new StringBuilder();
+				var secondParts = new StringBuilder();
+
+				var center = urlSections.Length/2;
+
+				var firstSections = urlSections.Take(center).ToList();
+				var secondSections = urlSections.Skip(center).Reverse().ToList();
+
+				for (var i = 0; i < Math.Max(firstSections.Count, secondSections.Count); i++)
+				{
+					if (i < secondSections.Count &&
+						newUrl.Length + secondSections[i].Length <= maxLength)
+					{
+						newUrl.Append("/");
+						newUrl.Append(secondSections[i]);
+
+						secondParts.Insert(0, secondSections[i]);
+						secondParts.Insert(0, "/");
+					}
+
+					if (i < firstSections.Count &&
+						newUrl.Length + firstSections[i].Length <= maxLength)
+					{
+						newUrl.Append("/");
+						newUrl.Append(firstSections[i]);
+
+						firstParts.Append(firstSections[i]);
+						firstParts.Append("/");
+					}
+				}
+
+				ShortUrl = firstParts.Append("...").Append(secondParts).ToString();
+			}
+			else
+			{
+				ShortUrl = Url;
+			}
+		}
+
+		public void JumpToSession()
+		{
+			ApplicationModel.JumpTo(this);
+		}
+
+		public ApplicationModel ApplicationModel { get; set; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace HibernatingRhinos.Profiler.Client.Model
+{
+   public abstract class ViewModelBase : PropertyChangedBase
+   {
+   }
+}

@@ -1,0 +1,7 @@
+namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
+{
+	public interface IShowPlanService
+	{
+		QueryPlanStep GetPlan(bool showRawSQL = false);
+	}
+}

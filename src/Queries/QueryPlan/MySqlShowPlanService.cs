@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
+{
+    public class MySqlShowPlanService : IShowPlanService
+    {
+        private readonly string statement;
+        private readonly IDbConnection connection;
+
+        public MySqlShowPlanService(string statement, IDbConnection connection)
+        {
+            this.statement = statement;
+            this.connection = connection;
+        }
+
+        public QueryPlanStep GetPlan(bool showRawSQL = false)
+        {
+            var rootStep = new QueryPlanStep();
+            Dictionary<string, QueryPlanStep> idToStep = new Dictionary<string, QueryPlanStep>();
+            var traversalRejects = new List<QueryPlanStep>();
+                        
+            using (var transaction = connection.BeginTransaction())
+            using (var command = connection.CreateCommand())
+            {
+                command.Transaction = transaction;
+                command.CommandText = "EXPLAIN " + statement;
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var step = new QueryPlanStep
+                        {
+                            AllProperties =
+                            {
+                                {"Id", reader["id"].ToString()},
+                                {"SelectType", (string) reader["select_type"]},
+                                {"Table", (string) reader["table"]},
+                                {"Type", (string) reader["Type"]},
+                                {"PossibleKeys", reader["possible_keys"] == DBNull.Value ? null : (string)reader["possible_keys"]},
+                                {"Key", reader["key"] == DBNull.Value ? null : (string)reader["key"]},
+                                {"Ref", reader["ref"] == DBNull.Value ? null : (string) reader["ref"]},
+                                {"Extra", (string) reader["extra"]},
+                            },
+                        };
+                        step.Name = step.AllProperties["SelectType"] + " " + step.AllProperties["Table"];
+
+                        step.VisibleProperties["Key"] = step.AllProperties["Table"] + "." + (step.AllProperties["Key"] ?? step.AllProperties["PossibleKeys"]);
+
+                        QueryPlanStep parentStep;
+                        var id = step.AllProperties["Id"];
+                        if (idToStep.TryGetValue(id, out parentStep))
+                        {
+                            var joinStep = new QueryPlanStep()
+                            {
+                                Name = "JOIN",
+                                VisibleProperties =
+                                {
+                                    {"Ref", GetValue(step, parentStep)},
+                                },
+                            };
+                            joinStep.Add(parentStep);
+                            joinStep.Add(step);
+                            idToStep[id] = joinStep;
+                            traversalRejects.Remove(parentStep);
+                            traversalRejects.Add(joinStep);
+                        }
+                        else
+                        {
+                            idToStep[id] = step;
+                            traversalRejects.Add(step);
+                        }
+                    }
+                }
+                transaction.Rollback();
+            }
+
+            if (traversalRejects.Count == 1)
+            {
+                rootStep.Add(traversalRejects[0]);
+            }
+            else if (traversalRejects.Count == 2)
+            {
+                var mergeStep = new QueryPlanStep()
+                {
+                    Name = "ROOT JOIN",
+                };
+                mergeStep.Add(traversalRejects[0]);
+                mergeStep.Add(traversalRejects[1]);
+                rootStep.Add(mergeStep);
+            }
+            return rootStep;
+        }
+
+        private string GetValue(QueryPlanStep cur, QueryPlanStep prev)
+        {
+            string value;
+            if (prev.AllProperties.TryGetValue("Ref", out value)) return value;
+            if (cur.AllProperties.TryGetValue("Ref", out value)) return value;
+            return null;
+        }
+    }
+}

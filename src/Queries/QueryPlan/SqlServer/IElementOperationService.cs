@@ -1,0 +1,9 @@
+using System.Xml.Linq;
+
+namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer
+{
+	public interface IElementOperationService
+	{
+		QueryPlanStep Generate(XElement element);
+	}
+}

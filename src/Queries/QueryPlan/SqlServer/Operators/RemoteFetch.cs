@@ -1,0 +1,7 @@
+namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer.Operators
+{
+    public class RemoteFetch : WithRelOp
+    {
+        
+    }
+}

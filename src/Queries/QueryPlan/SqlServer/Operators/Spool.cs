@@ -1,0 +1,4 @@
+namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer.Operators
+{
+    public class Spool : WithRelOp { }
+}

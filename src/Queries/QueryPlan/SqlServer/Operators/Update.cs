@@ -1,0 +1,6 @@
+namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer.Operators
+{
+    public class Update : WithRelOp
+    {
+    }
+}

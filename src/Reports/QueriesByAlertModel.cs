@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+using Caliburn.Micro;
+using HibernatingRhinos.Profiler.BackEnd.Reports;
+using HibernatingRhinos.Profiler.Client.Features.Configuration;
+using HibernatingRhinos.Profiler.Client.Features.Filter;
+using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+
+namespace HibernatingRhinos.Profiler.Client.Reports
+{
+	using System;
+	using System.Xml.Linq;
+	using Newtonsoft.Json.Linq;
+
+	[Serializable]
+	public class QueriesByAlertModel : AbstractReportModel<AlertQueriesSnapshot, AlertQuery, QueryAggregation>
+	{
+        protected override IEnumerable<AlertQuery> UpdateExistingAndYieldNew(IEnumerable<AlertQueriesSnapshot> snapshots)
+        {
+            foreach (var snapshot in snapshots)
+            {
+                var alert = (Items.Where(shot => shot.Title == snapshot.Alert.Title)).FirstOrDefault();
+                if (alert == null)
+                    yield return AlertQuery.CreateFrom(snapshot, filterService, trackingService);
+                else
+                    alert.UpdateFrom(snapshot);
+            }
+        }
+
+        public override string JsonReportName
+        {
+            get { return "queriesByAlert"; }
+        }
+
+        public override XElement ExportReportToXml()
+        {
+            //query-id is per report, so let us save around that
+            var queryCount = 0;
+            var indexes = new Dictionary<QueryAggregation, int>();
+            Func<QueryAggregation, int> getId = (queryAgg) =>
+            {
+                int id;
+                if (indexes.TryGetValue(queryAgg, out id))
+                {
+                    return id;
+                }
+                indexes[queryAgg] = id = queryCount++;
+                return id;
+            };
+            return new XElement(Namespace + "queries-by-alert",
+                                from x in Items
+                                select new XElement(Namespace + "alert",
+                                                    new XAttribute("name", x.Title),
+                                                    new XAttribute("statement-count", x.UnfilteredItems.Count),
+                                                    from q in x.UnfilteredItems
+                                                    select new XElement(Namespace + "query",
+                                            new XAttribute("query-id", getId(q)),
+                                            q.Duration.ToXml(),
+                                            q.AverageDuration.ToXml("average-duration"),
+                                            new XElement(Namespace + "count", q.Count),
+                                            new XAttribute("is-cached", q.IsCached),
+                                            new XAttribute("is-ddl", q.IsDDL),
+                                            new XElement(Namespace + "short-sql", q.ShortSql),
+                                            new XElement(Namespace + "formatted-sql", q.FormattedSql)
+                                                                       )));
+        }
+
+        public override JContainer ExportReportToJson()
+        {
+            //query-id is per report, so let us save around that
+            var queryCount = 0;
+            var indexes = new Dictionary<QueryAggregation, int>();
+            Func<QueryAggregation, int> getId = (queryAgg) =>
+            {
+                int id;
+                if (indexes.TryGetValue(queryAgg, out id))
+                {
+                    return id;
+                }
+                indexes[queryAgg] = id = queryCount++;
+                return id;
+            };
+            return new JArray(
+                from x in Items
+                select new JObject(
+                    new JProperty("name", x.Title),
+                    new JProperty("statementCount", x.UnfilteredItems.Count),
+                    new JProperty("queries", new JArray(from q in x.UnfilteredItems
+                        select new JObject(
+                            new JProperty("queryId", getId(q)),
+                            new JProperty("averageDuration", q.AverageDuration),
+                            new JProperty("count", q.Count),
+                            new JProperty("isCached", q.IsCached),
+                            new JProperty("isDdl", q.IsDDL),
+                            new JProperty("shortSql", q.ShortSql),
+                            new JProperty("formattedSql", q.FormattedSql)
+                        )))
+                ));
+        }
+	}
+}

@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using System.Xml.Linq;
+using Caliburn.Micro;
+using HibernatingRhinos.Profiler.BackEnd.Reports;
+using HibernatingRhinos.Profiler.Client.Features.Configuration;
+using HibernatingRhinos.Profiler.Client.Features.Filter;
+using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+using System;
+using System.Linq;
+using HibernatingRhinos.Profiler.Client.Reports.Caching;
+using HibernatingRhinos.Profiler.Client.Reports.Messaging;
+using Newtonsoft.Json.Linq;
+
+namespace HibernatingRhinos.Profiler.Client.Reports
+{
+    [Serializable]
+    public class QueriesByMethodModel : AbstractReportModel<MethodQueriesSnapshot, MethodQuery, QueryAggregation>
+    {
+        protected override IEnumerable<MethodQuery> UpdateExistingAndYieldNew(IEnumerable<MethodQueriesSnapshot> snapshots)
+        {
+            foreach (var snapshot in snapshots)
+            {
+                var method = (Items.Where(shot => shot.FullName == snapshot.FullName)).FirstOrDefault();
+                if (method == null)
+                    yield return MethodQuery.CreateFrom(snapshot, filterService,trackingService);
+                else
+                    method.UpdateFrom(snapshot);
+            }
+        }
+        
+        public override string JsonReportName
+        {
+            get { return "queriesByMethod"; }
+        }
+
+        public override XElement ExportReportToXml()
+        {
+            //query-id is per report, so let us save around that
+            var queryCount = 0;
+            var indexes = new Dictionary<QueryAggregation, int>();
+            Func<QueryAggregation, int> getId = (queryAgg) =>
+            {
+                int id;
+                if (indexes.TryGetValue(queryAgg, out id))
+                {
+                    return id;
+                }
+                indexes[queryAgg] = id = queryCount++;
+                return id;
+            };
+            return new XElement(Namespace + "queries-by-method",
+                                from x in Items
+                                select new XElement(Namespace + "method",
+                                                    new XAttribute("full-name", x.FullName),
+                                                    new XAttribute("statement-count", x.UnfilteredItems.Count),
+                                                    from q in x.UnfilteredItems
+                                                    select new XElement(Namespace + "query",
+                                            new XAttribute("query-id", getId(q)),
+                                            q.Duration.ToXml(),
+                                            q.AverageDuration.ToXml("average-duration"),
+                                            new XElement(Namespace + "count", q.Count),
+                                            new XAttribute("is-cached", q.IsCached),
+                                            new XAttribute("is-ddl", q.IsDDL),
+                                            new XElement(Namespace + "short-sql", q.ShortSql),
+                                            new XElement(Namespace + "formatted-sql", q.FormattedSql)
+                                                                       )));
+        }
+
+        public override JContainer ExportReportToJson()
+        {
+            //query-id is per report, so let us save around that
+            var queryCount = 0;
+            var indexes = new Dictionary<QueryAggregation, int>();
+            Func<QueryAggregation, int> getId = (queryAgg) =>
+            {
+                int id;
+                if (indexes.TryGetValue(queryAgg, out id))
+                {
+                    return id;
+                }
+                indexes[queryAgg] = id = queryCount++;
+                return id;
+            };
+            return new JArray(
+                from x in Items
+                select new JObject(
+                    new JProperty("fullName", x.FullName),
+                    new JProperty("statementCount", x.UnfilteredItems.Count),
+                    new JProperty("queries", new JArray(
+                        from q in x.UnfilteredItems
+                        select new JObject(
+                            new JProperty("queryId", getId(q)),
+                            new JProperty("averageDuration", q.AverageDuration),
+                            new JProperty("count", q.Count),
+                            new JProperty("isCached", q.IsCached),
+                            new JProperty("isDdl", q.IsDDL),
+                            new JProperty("shortSql", q.ShortSql),
+                            new JProperty("formattedSql", q.FormattedSql)
+                        )))
+                    ));
+        }
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Code-behind for the session diff view; its constructor adds no behavior.
+ */
+using System.Windows.Controls;
+
+namespace HibernatingRhinos.Profiler.Client.Sessions
+{
+	/// <summary>
+	/// Interaction logic for SessionDiffView.xaml
+	/// </summary>
+	public partial class SessionDiffView : UserControl
+	{
+		public SessionDiffView()
+		{
+		}
+	}
+}

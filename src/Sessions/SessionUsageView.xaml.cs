@@ -1,0 +1,21 @@
+/*
+ * Code-behind for the session usage view. The class declares no members of its own, and its
+ * constructor runs no code.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using HibernatingRhinos.Profiler.Client.Infrastructure.Exceptions;
+using HibernatingRhinos.Profiler.BackEnd;
+
+namespace HibernatingRhinos.Profiler.Client.Sessions
+{
+	/// <summary>
+	/// Interaction logic for SessionUsageView.xaml
+	/// </summary>
+	public partial class SessionUsageView : UserControl
+	{
+		public SessionUsageView()
+		{
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using HibernatingRhinos.Profiler.Client.Infrastructure;
+
+namespace HibernatingRhinos.Profiler.Client.Shell.ApplicationViews
+{
+	public partial class Full : UserControl
+	{
+		public Full()
+		{
+			InitializeComponent();
+			Loaded += OnLoaded;
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			var navigatorView = Navigator.Content as NavigatorView;
+			NavigationManager.Initialize(this, navigatorView.Items);
+		}
+	}
+}

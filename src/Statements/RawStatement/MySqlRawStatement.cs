@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace HibernatingRhinos.Profiler.Client.Statements.RawStatement
+{
+    public class MySqlRawStatement : IRawStatement
+    {
+        private string _rawSQLStatementWithParams;
+
+        public MySqlRawStatement(string rawSQL, List<DisplayParameter> parameters)
+        {
+            this._rawSQLStatementWithParams = rawSQL;
+        }
+
+        public string GetRawSQLWithParams()
+        {
+            return _rawSQLStatementWithParams;
+        }
+    }
+}
