@@ -19,6 +19,7 @@ using HibernatingRhinos.Profiler.Client.CaliburnInfrastructure;
 using HibernatingRhinos.Profiler.Client.Controls;
 using HibernatingRhinos.Profiler.Client.Extensions;
 using HibernatingRhinos.Profiler.Client.Settings;
+using Action = System.Action;
 
 namespace HibernatingRhinos.Profiler.Client.Connections
 {

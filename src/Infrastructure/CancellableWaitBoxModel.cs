@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Caliburn.Micro;
+using Action = System.Action;
 using HibernatingRhinos.Profiler.BackEnd.Profiles;
 
 namespace HibernatingRhinos.Profiler.Client.Infrastructure

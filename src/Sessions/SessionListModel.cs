@@ -21,6 +21,7 @@ using HibernatingRhinos.Profiler.Client.Statements;
 using HibernatingRhinos.Profiler.Client.Tracking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Action = System.Action;
 
 namespace HibernatingRhinos.Profiler.Client.Sessions
 {

@@ -7,6 +7,8 @@ using HibernatingRhinos.Profiler.Client.Settings;
 using log4net;
 using System;
 using System.Linq;
+using ILog = log4net.ILog;
+using LogManager = log4net.LogManager;
 
 namespace HibernatingRhinos.Profiler.Client.Statements
 {
