@@ -6,7 +6,7 @@ using HibernatingRhinos.Profiler.Client.Converters;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Reports;
 using HibernatingRhinos.Profiler.Client.Sessions;
-using HibernatingRhinos.Profiler.Client.Startup;
+//TEMPusing HibernatingRhinos.Profiler.Client.Startup;
 using HibernatingRhinos.Profiler.Client.Statements;
 using HibernatingRhinos.Profiler.Client.Tracking;
 

@@ -10,7 +10,7 @@ using ICSharpCode.AvalonEdit;
 
 namespace HibernatingRhinos.Profiler.Client.Infrastructure
 {
-    public class NavigationManager
+    public static class NavigationManager
     {
         public static readonly DependencyProperty PaneProperty =
             DependencyProperty.RegisterAttached("Pane", typeof(string), typeof(NavigationManager),
@@ -136,7 +136,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
             navigator?.PreviousItem();
         }
 
-        public static T GetNext<T>(IList<T> items, T currentItem)
+        public static T GetNext<T>(this IList<T> items, T currentItem)
         {
             var index = items.IndexOf(currentItem);
             index++;
@@ -145,7 +145,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
             return items[index];
         }
 
-        public static T GetPrevious<T>(IList<T> items, T currentItem)
+        public static T GetPrevious<T>(this IList<T> items, T currentItem)
         {
             var index = items.IndexOf(currentItem);
             index--;

@@ -1,5 +1,4 @@
 using System;
-using HibernatingRhinos.Profiler.BackEnd.Polling;
 using log4net;
 
 namespace HibernatingRhinos.Profiler.Client.Infrastructure

@@ -52,7 +52,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 			SessionCollection = new CollectionViewSource { Source = Items };
 		}
 
-		public int Count => SessionCollection.View.Count();
+		public int Count => SessionCollection.View.Cast<object>().Count();
 
 		protected override void OnInitialize()
 		{

@@ -87,11 +87,11 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 			var cosmosSession = session as CosmosSession;
 		    if (cosmosSession != null)
 		    {
-		        sessionStatements = new SessionRequestsModel(cosmosSession, this.filter, trackingService, session:this,backendBridge: backendBridge);
+		        sessionStatements = new SessionRequestsModel(cosmosSession, this.filter, trackingService, null, false, this, backendBridge);
 		    }
 		    else
 		    {
-		        sessionStatements = new SessionStatementsModel(this.filter, trackingService, session:this,backendBridge: backendBridge);
+		        sessionStatements = new SessionStatementsModel(this.filter, trackingService, null, false, this, backendBridge);
 		    }
 		    Items.Add(sessionStatements);
 
@@ -192,7 +192,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 		public int StatementCount
 		{
             // Enumerates the statements view on every read rather than caching a count.
-            get { return SessionStatements.StatementsCollection.View.Count(); }
+            get { return SessionStatements.StatementsCollection.View.Cast<object>().Count(); }
 		}
 
 		public bool HasMajor { get; private set; }

@@ -27,6 +27,17 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 		private TimeSpan duration;
 		private int entitiesLoaded;
 
+		public SessionUsageModel(BackendBridge backendBridge, SessionModel session, ITrackingService trackingService)
+			: base(backendBridge.Notifications.GetSessionUsageSnapshot, session.Id)
+		{
+			this.session = session;
+			this.trackingService = trackingService;
+			DisplayName = Profile.Current.Translate("[[session]] Usage", true).ToUpper();
+			aggregatedAlerts = new Dictionary<AlertInformation, AggregatedAlertInformation>();
+			AggregatedAlerts = new BindableCollection<AggregatedAlertInformation>();
+			AggregatedAlertsCollection = new CollectionViewSource { Source = AggregatedAlerts };
+		}
+
 		public string OpenedAtText
 		{
 			get

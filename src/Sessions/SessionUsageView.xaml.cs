@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using HibernatingRhinos.Profiler.Client.Infrastructure.Exceptions;
 using HibernatingRhinos.Profiler.BackEnd;
 
 namespace HibernatingRhinos.Profiler.Client.Sessions

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using HibernatingRhinos.Profiler.Client.Reports;
 using HibernatingRhinos.Profiler.Client.Sessions;
-using HibernatingRhinos.Profiler.Client.Sessions.ChildrenStrategies;
-using HibernatingRhinos.Profiler.Client.Shell.Settings;
 using HibernatingRhinos.Profiler.Client.Tracking;
 
 namespace HibernatingRhinos.Profiler.Client.Shell

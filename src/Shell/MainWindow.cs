@@ -5,18 +5,11 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.Client.Controls;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
-using HibernatingRhinos.Profiler.Client.Internal;
-using HibernatingRhinos.Profiler.Client.OpenSession;
-using HibernatingRhinos.Profiler.Client.Details;
 using HibernatingRhinos.Profiler.Client.Reports;
 using HibernatingRhinos.Profiler.Client.Sessions;
-using HibernatingRhinos.Profiler.Client.Shell.Settings;
 using HibernatingRhinos.Profiler.Client.Tracking;
 using Microsoft.Win32;
 using System.Diagnostics.CodeAnalysis;
-using HibernatingRhinos.Profiler.Client.ProductionModel;
-using HibernatingRhinos.Profiler.Client.Tabs;
-using HibernatingRhinos.Profiler.Client.WelcomeModel;
 
 
 namespace HibernatingRhinos.Profiler.Client.Shell

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Caliburn.Micro;
-using HibernatingRhinos.Profiler.Client.Controls.Navigation;
 using HibernatingRhinos.Profiler.Client.Reports;
 using HibernatingRhinos.Profiler.Client.Sessions;
 

@@ -14,7 +14,7 @@ using Caliburn.Micro;
 
 namespace HibernatingRhinos.Profiler.Client.Statements
 {
-    [View(typeof(SessionView))]
+    //TEMP[View(typeof(SessionView))]
     public class RecentStatementsModel : SessionItemBase
     {
         private readonly ITrackingService trackingService;

@@ -267,7 +267,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
                 unfilteredStatements.RemoveRange(statements);
                 foreach (var child in statements)
                 {
-                    statementsById.Remove(child.SessionId);
+                    statementsById.Remove(child.Id);
                 }
             }
 

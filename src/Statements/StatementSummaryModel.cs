@@ -49,9 +49,9 @@ namespace HibernatingRhinos.Profiler.Client.Statements
             // If aggregated, omit screens that makes no sense
             else if (statements.SelectedStatement.IsAggregate)
             {
-                CloseItem(alerts);
-                CloseItem(stackTrace);
-                CloseItem(tables);
+                this.CloseItem(alerts);
+                this.CloseItem(stackTrace);
+                this.CloseItem(tables);
             }
             // Always display alerts if there are any
             else if (statements.SelectedStatement.Alerts != null)

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using HibernatingRhinos.Profiler.Client.Model.Reports;
+using HibernatingRhinos.Profiler.Client.Reports;
 using Newtonsoft.Json.Linq;
 using Xunit;
 

@@ -9,10 +9,7 @@ using System.ComponentModel;
 using System.Linq;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.BackEnd;
-using HibernatingRhinos.Profiler.Client.Aggregates;
-using HibernatingRhinos.Profiler.Client.Alerts;
 using HibernatingRhinos.Profiler.Client.Cosmos;
-using HibernatingRhinos.Profiler.Client.Hql;
 using HibernatingRhinos.Profiler.Client.Tracking;
 
 namespace HibernatingRhinos.Profiler.Client.Statements.Cosmos

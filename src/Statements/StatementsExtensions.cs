@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using HibernatingRhinos.Profiler.BackEnd;
-using HibernatingRhinos.Profiler.Client.Model.Statements;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Sessions
+namespace HibernatingRhinos.Profiler.Client.Statements
 {
   public static class StatementsExtensions
   {

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Reports
+namespace HibernatingRhinos.Profiler.Client.Reports
 {
 	public static class JsonExtensions
 	{

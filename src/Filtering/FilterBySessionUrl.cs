@@ -2,7 +2,7 @@ using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.BackEnd.Profiles;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
 	public class FilterBySessionUrl : AbstractFilter

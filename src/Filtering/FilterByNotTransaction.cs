@@ -2,7 +2,7 @@ using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.Client.Model.Statements;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
 	public class FilterByNotTransaction : AbstractFilter

@@ -1,7 +1,7 @@
 using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
 	public class FilterByNonDDLStatements : AbstractFilter

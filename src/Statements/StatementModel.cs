@@ -15,8 +15,9 @@ using System.Diagnostics;
 using HibernatingRhinos.Profiler.Appender.StackTraces;
 using HibernatingRhinos.Profiler.BackEnd.ModelBuilding;
 using HibernatingRhinos.Profiler.BackEnd.Profiles;
+using HibernatingRhinos.Profiler.Client.Shell;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Statements
+namespace HibernatingRhinos.Profiler.Client.Statements
 {
 	[Serializable]
 	[DebuggerDisplay("{Text}")]
@@ -26,11 +27,14 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 		private IStatementModel rootStatement;
 		StatementSnapshot snapshot;
 		string shortUrl;
+		string modifiedText;
+		bool isStarred;
 		private bool multiSelection;
 
 		public StatementModel(StatementSnapshot snapshot)
 		{
 			Alerts = new ObservableCollection<StatementAlert>();
+			Tables = new Caliburn.Micro.BindableCollection<StatementTable>();
 			UpdateWith(snapshot);
 		}
 
@@ -68,7 +72,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 			get { return CountOfRowsConverter.Write(CountOfRows); }
 		}
 
-		public string CountOfRowsText
+		public virtual string CountOfRowsText
 		{
 			get
 			{
@@ -119,6 +123,41 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 			get { return Alerts.Any(x => x.Severity == Severity.PotentialIssue); }
 		}
 
+		public bool HasMajor
+		{
+			get { return Alerts.Any(x => x.Severity == Severity.Major); }
+		}
+
+		public Caliburn.Micro.BindableCollection<StatementTable> Tables { get; private set; }
+
+		public string StarColor
+		{
+			get { return snapshot.StarColor; }
+		}
+
+		public bool IsStarred
+		{
+			get { return isStarred; }
+			set
+			{
+				isStarred = value;
+				NotifyOfPropertyChange(() => IsStarred);
+			}
+		}
+
+		public virtual string CompactCountOfRowsText
+		{
+			get { return "See the row(s)"; }
+		}
+
+		/// <summary>
+		/// What identifies the statement in the list of ignored alerts; the backend compares the same.
+		/// </summary>
+		public virtual string GetOperationForIgnoredAlert()
+		{
+			return RawSql;
+		}
+
 		public int AlertsSeverity
 		{
 			get { return Alerts.Sum(statementAlert => (int) statementAlert.Severity); }
@@ -138,11 +177,27 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 		{
 			get
 			{
+				if (modifiedText != null)
+					return modifiedText;
 				if (string.IsNullOrEmpty(Prefix))
 					return FormattedSql;
 
 				return Prefix + Environment.NewLine + FormattedSql;
 			}
+			set
+			{
+				modifiedText = null;
+				modifiedText = value == Text ? null : value;
+				NotifyOfPropertyChange(() => IsSqlModified);
+			}
+		}
+
+		/// <summary>
+		/// True once the user edited the statement's text, which then runs instead of the captured SQL.
+		/// </summary>
+		public bool IsSqlModified
+		{
+			get { return modifiedText != null; }
 		}
 
 		public string FormattedSql
@@ -165,7 +220,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 			get { return snapshot.CanExecuteQuery; }
 		}
 
-		public bool IsSelectStatement
+		public virtual bool IsSelectStatement
 		{
 			get { return snapshot.IsSelectStatement; }
 		}
@@ -217,7 +272,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 
 		#endregion
 
-		public bool UpdateWith(StatementSnapshot statementSnapshot)
+		public virtual bool UpdateWith(StatementSnapshot statementSnapshot)
 		{
 			if (statementSnapshot.Equals(snapshot))
 				return false;
@@ -228,6 +283,11 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 			foreach (var alert in snapshot.Alerts)
 			{
 				Alerts.Add(new StatementAlert(alert, this));
+			}
+			Tables.Clear();
+			foreach (var table in snapshot.Tables)
+			{
+				Tables.Add(new StatementTable(table, this));
 			}
 
 			NotifyOfPropertyChange("");
@@ -363,7 +423,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 
 		public void JumpToSession()
 		{
-			ApplicationModel.JumpTo(this);
+			(ApplicationModel ?? Caliburn.Micro.IoC.Get<ApplicationModel>()).JumpTo(this);
 		}
 
 		public ApplicationModel ApplicationModel { get; set; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
 	public class FilterByDuration : AbstractFilter

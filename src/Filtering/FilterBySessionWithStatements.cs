@@ -1,12 +1,20 @@
 using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 
-namespace HibernatingRhinos.Profiler.Client.Model.Filtering
+namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
 	public class FilterBySessionWithStatements : AbstractFilter
 	{
 		public override bool IsValid
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// A session's statement count is known only once its statements are loaded.
+		/// </summary>
+		public override bool ShouldForceLoadStatementsBeforeSessionsIsFiltered
 		{
 			get { return true; }
 		}
