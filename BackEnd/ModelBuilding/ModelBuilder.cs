@@ -184,7 +184,7 @@ namespace HibernatingRhinos.Profiler.BackEnd.ModelBuilding
 			return live;
 		}
 
-		private static Statement AddStatement(LiveSession live, MessageWrapper message, string sql, StatementInfo info)
+		private Statement AddStatement(LiveSession live, MessageWrapper message, string sql, StatementInfo info)
 		{
 			var session = live.Session;
 			var statement = new Statement
@@ -214,7 +214,7 @@ namespace HibernatingRhinos.Profiler.BackEnd.ModelBuilding
 				{
 					statement.StackTrace = new StackTraceInfo
 					{
-						Frames = info.StackTrace.Frames.Select(x => new StackTraceFrame
+						Frames = info.StackTrace.Frames.Where(x => IsInfrastructure(x.Type) == false).Select(x => new StackTraceFrame
 						{
 							Type = x.Type,
 							Method = x.Method,
@@ -237,6 +237,11 @@ namespace HibernatingRhinos.Profiler.BackEnd.ModelBuilding
 			session.StatementsById[statement.InternalId] = statement;
 			session.StatementsCount = session.Statements.Count;
 			return statement;
+		}
+
+		private bool IsInfrastructure(string type)
+		{
+			return Configuration != null && Configuration.InfrastructureNamespaces.Any(x => type.StartsWith(x + "."));
 		}
 
 		private static IEnumerable<Statement> Find(LiveSession live, string statementId, Action<Statement> update)

@@ -175,6 +175,14 @@ namespace HibernatingRhinos.Profiler.Client.Model.Statements
 			get { return snapshot.RawSql; }
 		}
 
+		/// <summary>
+		/// What an ignored alert of this statement is bound to; the backend matches it the same way.
+		/// </summary>
+		public virtual string GetOperationForIgnoredAlert()
+		{
+			return RawSql;
+		}
+
 		public QueryDuration Duration
 		{
 			get { return snapshot.Duration; }
