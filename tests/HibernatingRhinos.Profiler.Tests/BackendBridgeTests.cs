@@ -34,7 +34,7 @@ namespace HibernatingRhinos.Profiler.Tests
 					.Send(MessageType.SessionClosed, SessionA)
 					.Statement(SessionB, "2", "DELETE FROM Carts", 1, 2, 7);
 			}
-			FakeAppender.WaitFor(bridge, n => FakeAppender.StatementCount(n) == 2 && n.ChangedSessions.Single(s => s.Name == "Orders").IsOpen == false);
+			FakeAppender.WaitFor(bridge, n => FakeAppender.StatementCount(n) == 2 && n.ChangedStatements.Any(s => s.RawSql == "DELETE FROM Carts" && s.CountOfRows.Length > 0));
 			return bridge;
 		}
 
