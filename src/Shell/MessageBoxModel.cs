@@ -1,7 +1,6 @@
 using System.Windows;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
-using HibernatingRhinos.Profiler.Client.OpenSession;
 
 namespace HibernatingRhinos.Profiler.Client.Shell
 {
