@@ -16,6 +16,8 @@ using System.Windows.Interactivity;
 
 namespace HibernatingRhinos.Profiler.Client.Behaviors
 {
+	using Settings = HibernatingRhinos.Profiler.Client.Properties.Settings;
+
 	public class PreserveWindowStateBetweenSessionsBehaviour : Behavior<Window>
 	{
 		public static readonly DependencyProperty WindowStyleProperty =
