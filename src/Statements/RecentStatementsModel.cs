@@ -14,7 +14,7 @@ using Caliburn.Micro;
 
 namespace HibernatingRhinos.Profiler.Client.Statements
 {
-    //TEMP[View(typeof(SessionView))]
+    [View(typeof(SessionView))]
     public class RecentStatementsModel : SessionItemBase
     {
         private readonly ITrackingService trackingService;
