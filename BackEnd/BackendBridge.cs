@@ -18,6 +18,7 @@ using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.BackEnd.Exceptions;
 using HibernatingRhinos.Profiler.BackEnd.Infrastructure;
 using HibernatingRhinos.Profiler.BackEnd.ModelBuilding;
+using HibernatingRhinos.Profiler.BackEnd.Reports;
 using HibernatingRhinos.Profiler.BackEnd.Settings;
 using log4net;
 using MessageType = HibernatingRhinos.Profiler.Appender.Messages.MessageWrapper.Types.MessageType;
@@ -39,10 +40,12 @@ namespace HibernatingRhinos.Profiler.BackEnd
 			Notifications = new BackendNotifications(model);
 			EventsObserver = new EventsObserver();
 			Configuration = new Configuration();
+			Reports = new BackendReports(model);
 		}
 
 		public BackendNotifications Notifications { get; private set; }
 		public EventsObserver EventsObserver { get; private set; }
+		public BackendReports Reports { get; private set; }
 		public ConnectionInfo ConnectionInfo { get; set; }
 
 		public Configuration Configuration
