@@ -271,7 +271,10 @@ namespace HibernatingRhinos.Profiler.BackEnd
 				{
 					Receive(message, isProductionProfiling, attached);
 					if (load != null)
+					{
 						load.NumberOfLoadedMessages++;
+						load.CompletedPercent = (int)(stream.Position * 100 / Math.Max(stream.Length, 1));
+					}
 				}
 			}
 			catch (Exception e)

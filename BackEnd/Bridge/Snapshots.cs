@@ -63,6 +63,7 @@ namespace HibernatingRhinos.Profiler.BackEnd.Bridge
 	public class LoadFileStatus
 	{
 		public int NumberOfLoadedMessages { get; set; }
+		public int CompletedPercent { get; set; }
 		public bool Complete { get; set; }
 		public string ExceptionMessage { get; set; }
 	}

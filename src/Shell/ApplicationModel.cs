@@ -16,13 +16,19 @@ using Caliburn.Micro;
 using HibernatingRhinos.Profiler.BackEnd;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.BackEnd.ModelBuilding;
+using HibernatingRhinos.Profiler.BackEnd.Profiles;
+using HibernatingRhinos.Profiler.Client.Controls;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Sessions;
 using HibernatingRhinos.Profiler.Client.Settings;
 using HibernatingRhinos.Profiler.Client.Statements;
 using HibernatingRhinos.Profiler.Client.Statistics;
+using HibernatingRhinos.Profiler.Client.Startup;
 using HibernatingRhinos.Profiler.Client.Tracking;
+using HibernatingRhinos.Profiler.Client.WaitBox;
+using Microsoft.Win32;
+using System.Windows;
 using Newtonsoft.Json;
 
 namespace HibernatingRhinos.Profiler.Client.Shell
@@ -49,6 +55,8 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 			AttachedApplications = new ObservableCollection<AttachedApplication>();
 			RecentStatementSnapshots = new Dictionary<Guid, StatementSnapshot>();
 			SessionsInternal = new Dictionary<Guid, Session>();
+			DisplayName = Profile.CurrentProfileDisplayName;
+			backend.Notifications.BringApplicationToFront += info => Execute.OnUIThread(() => BringToFront(info));
 		}
 
 		/// <summary>
@@ -234,6 +242,86 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		public void SaveModel(string fileName)
 		{
 			backend.SaveToFile(fileName);
+		}
+
+		private static string CaptureFilter
+		{
+			get { return Profile.CurrentProfileDisplayName + " capture|*." + Profile.Current.ShortName; }
+		}
+
+		public void Open()
+		{
+			var dialog = new OpenFileDialog { Filter = CaptureFilter, Title = Profile.CurrentProfileDisplayName };
+			if (dialog.ShowDialog() != true)
+				return;
+			TrackingService.Track("Main", "Open");
+			ShowLoadProgress(backend.StartLoadFromFile(dialog.FileName));
+		}
+
+		public void Save()
+		{
+			var dialog = new SaveFileDialog { Filter = CaptureFilter, Title = Profile.CurrentProfileDisplayName };
+			if (dialog.ShowDialog() != true)
+				return;
+			TrackingService.Track("Main", "Save");
+			SaveModel(dialog.FileName);
+		}
+
+		public void Export()
+		{
+			var dialog = new SaveFileDialog
+			{
+				Filter = "JSON|*.json|HTML|*.html|XML|*.xml",
+				FileName = Profile.CurrentProfile + " Report",
+				Title = Profile.CurrentProfileDisplayName
+			};
+			if (dialog.ShowDialog() != true)
+				return;
+			var format = new[] { ReportFormat.Json, ReportFormat.Html, ReportFormat.Xml }[dialog.FilterIndex - 1];
+			using (var stream = File.Create(dialog.FileName))
+				new ExportModel(Navigator.Reports.Items, Navigator.Sessions, TrackingService).Execute(stream, format);
+		}
+
+		public void EditFilters()
+		{
+			Dialog.Show(filterService, "Edit");
+		}
+
+		public void EditSettings()
+		{
+			Dialog.Show<SettingsDialogModel>();
+		}
+
+		/// <summary>
+		/// Another start of the program handed this one a capture to open, or asked it to come forward.
+		/// </summary>
+		private void BringToFront(OpenFileInfo openFileInfo)
+		{
+			var window = Application.Current.MainWindow;
+			if (window != null)
+			{
+				if (window.WindowState == WindowState.Minimized)
+					window.WindowState = WindowState.Normal;
+				window.Activate();
+			}
+			if (string.IsNullOrEmpty(openFileInfo.FileName) == false)
+				ShowLoadProgress(openFileInfo.Token);
+		}
+
+		private void ShowLoadProgress(Guid token)
+		{
+			Dialog.Show(new CancellableWaitBoxModel(report =>
+			{
+				var status = backend.GetLoadFileStatus(token);
+				report(new TaskStatus
+				{
+					Complete = status.Complete,
+					ExceptionMessage = status.ExceptionMessage,
+					LoadedMsgs = status.NumberOfLoadedMessages,
+					MessageText = "Loaded " + status.NumberOfLoadedMessages + " messages",
+					CompletedPercent = status.CompletedPercent
+				});
+			}, null));
 		}
 
 		private static string StarredSessionsFile

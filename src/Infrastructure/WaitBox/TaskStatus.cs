@@ -1,4 +1,4 @@
-namespace HibernatingRhinos.Profiler.Client.Model
+namespace HibernatingRhinos.Profiler.Client.WaitBox
 {
 	public class TaskStatus
 	{
@@ -6,5 +6,7 @@ namespace HibernatingRhinos.Profiler.Client.Model
 		public bool Complete { get; set; }
 		public string MessageText { get; set; }
 		public int LoadedMsgs { get; set; }
+		public string Details { get; set; }
+		public int CompletedPercent { get; set; }
 	}
 }
