@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
+using HibernatingRhinos.Profiler.Client.Filtering.Filters;
 
 namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
+	[View(typeof(FilterByDurationView))]
 	public class FilterByDuration : AbstractFilter
 	{
 		public ExpressionType[] SupportedOperators

@@ -1,9 +1,11 @@
 using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
+using HibernatingRhinos.Profiler.Client.Filtering.Filters;
 
 namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
+	[View(typeof(FilterByNonDDLStatementView))]
 	public class FilterByNonDDLStatements : AbstractFilter
 	{
 		public override bool IsValid

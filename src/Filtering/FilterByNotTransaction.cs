@@ -1,10 +1,12 @@
 using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
+using HibernatingRhinos.Profiler.Client.Filtering.Filters;
 using HibernatingRhinos.Profiler.Client.Model.Statements;
 
 namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
+	[View(typeof(FilterByNotTransactionView))]
 	public class FilterByNotTransaction : AbstractFilter
 	{
 		public override bool IsValid

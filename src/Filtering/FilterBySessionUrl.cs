@@ -1,10 +1,12 @@
 using System;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
+using HibernatingRhinos.Profiler.Client.Filtering.Filters;
 using HibernatingRhinos.Profiler.BackEnd.Profiles;
 
 namespace HibernatingRhinos.Profiler.Client.Filtering
 {
 	[Serializable]
+	[View(typeof(FilterBySessionUrlView))]
 	public class FilterBySessionUrl : AbstractFilter
 	{
 		private string url;
