@@ -1,5 +1,5 @@
 /*
- * Code-behind for the session diff view; its constructor adds no behavior.
+ * Code-behind for the session diff view; its constructor only loads the markup.
  */
 using System.Windows.Controls;
 
@@ -12,6 +12,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 	{
 		public SessionDiffView()
 		{
+			InitializeComponent();
 		}
 	}
 }

@@ -1,6 +1,6 @@
 /*
  * Code-behind for the session usage view. The class declares no members of its own, and its
- * constructor runs no code.
+ * constructor only loads the markup.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +15,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 	{
 		public SessionUsageView()
 		{
+			InitializeComponent();
 		}
 	}
 }

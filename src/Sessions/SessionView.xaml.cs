@@ -1,6 +1,6 @@
 /*
- * Code-behind for the session view. It declares nothing beyond an empty constructor, so all the
- * view's behavior comes from its markup and bindings.
+ * Code-behind for the session view. Its constructor only loads the markup, so all the view's
+ * behavior comes from its markup and bindings.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -19,6 +19,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 	{
 		public SessionView()
 		{
+			InitializeComponent();
 		}
 	}
 }

@@ -1,5 +1,5 @@
 /*
- * Code-behind for the detailed session list layout; its constructor runs no code.
+ * Code-behind for the detailed session list layout; its constructor only loads the markup.
  */
 using System.Windows.Controls;
 
@@ -12,6 +12,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions.SessionListViews
 	{
 		public Details()
 		{
+			InitializeComponent();
 		}
 	}
 }
