@@ -3,7 +3,11 @@ using System.Windows.Controls;
 
 namespace HibernatingRhinos.Profiler.Client.Statements
 {
-    public class StatementStackTraceView : UserControl
+    public partial class StatementStackTraceView : UserControl
     {
+        public StatementStackTraceView()
+        {
+            InitializeComponent();
+        }
     }
 }

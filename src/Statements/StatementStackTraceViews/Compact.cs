@@ -3,7 +3,11 @@ using System.Windows.Controls;
 
 namespace HibernatingRhinos.Profiler.Client.Statements.StatementStackTraceViews
 {
-    public class Compact : UserControl
+    public partial class Compact : UserControl
     {
+        public Compact()
+        {
+            InitializeComponent();
+        }
     }
 }
