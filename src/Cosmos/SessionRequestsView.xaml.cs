@@ -23,7 +23,7 @@ namespace HibernatingRhinos.Profiler.Client.Cosmos
             if (_contentLoaded)
                 return;
             _contentLoaded = true;
-            var resourceLocater = new System.Uri("/JalroRen;component/cosmos/sessionrequestsview.xaml", System.UriKind.Relative);
+            var resourceLocater = new System.Uri("/HibernatingRhinos.Profiler.Client;component/cosmos/sessionrequestsview.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

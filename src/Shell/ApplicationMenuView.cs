@@ -12,6 +12,12 @@ namespace HibernatingRhinos.Profiler.Client.Shell
     {
         internal System.Windows.Controls.Menu MainMenu;
         private bool _contentLoaded;
+
+        public ApplicationMenuView()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// InitializeComponent
         /// </summary>
@@ -23,7 +29,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/NHProf;component/shell/applicationmenuview.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/HibernatingRhinos.Profiler.Client;component/shell/applicationmenuview.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
         [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Reliability", "CA2000:Dispose objects before losing scope", Justification="Unavoidable.")]
