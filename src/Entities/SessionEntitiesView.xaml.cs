@@ -1,5 +1,6 @@
 /*
- * WPF user control code-behind with an empty parameterless constructor and no other members.
+ * WPF user control code-behind whose parameterless constructor only loads the markup; it has no
+ * other members.
  */
 using System.Windows.Controls;
 
@@ -13,6 +14,7 @@ namespace HibernatingRhinos.Profiler.Client.Entities
 	{
 		public SessionEntitiesView()
 		{
+			InitializeComponent();
 		}
 	}
 }
