@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace HibernatingRhinos.Profiler.Client.Connections
+{
+	public partial class EditConnectionView : UserControl
+	{
+		public EditConnectionView()
+		{
+			InitializeComponent();
+		}
+	}
+}
