@@ -1,7 +1,10 @@
 /*
- * The details tab of the selected statement: its text, parameters and row counts.
+ * The details tab of the selected statement: its text, parameters and row counts, and from there
+ * the rows and the plan of the statement run again on the user's database.
  */
+using HibernatingRhinos.Profiler.Client.Controls;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Queries;
 using HibernatingRhinos.Profiler.Client.Tracking;
 
 namespace HibernatingRhinos.Profiler.Client.Statements
@@ -35,6 +38,18 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 		public void Clear()
 		{
 			Statement = null;
+		}
+
+		public void ShowQueryResults()
+		{
+			var results = new QueryResultsModel((StatementModel)Statement, trackingService);
+			if (results.GetQueryResults())
+				Dialog.Show(results);
+		}
+
+		public void ShowQueryPlan()
+		{
+			new QueryPlanModel(Statement).Query();
 		}
 	}
 }
