@@ -34,7 +34,7 @@ namespace HibernatingRhinos.Profiler.BackEnd.Profiles
 	public class MySqlConnectionDefinition : ConnectionDefinition
 	{
 		public MySqlConnectionDefinition()
-			: base("MySql.Data.MySqlClient.MySqlConnection, MySql.Data")
+			: base("MySqlConnector.MySqlConnection, MySqlConnector")
 		{
 		}
 	}
