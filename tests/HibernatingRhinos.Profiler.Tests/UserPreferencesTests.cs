@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using HibernatingRhinos.Profiler.BackEnd;
 using HibernatingRhinos.Profiler.BackEnd.Settings;
+using HibernatingRhinos.Profiler.Client.Connections;
 using HibernatingRhinos.Profiler.Client.Settings;
+using HibernatingRhinos.Profiler.Client.Tracking;
 using Xunit;
 
 namespace HibernatingRhinos.Profiler.Tests
@@ -23,9 +25,9 @@ namespace HibernatingRhinos.Profiler.Tests
 			try
 			{
 				Assert.StartsWith(folder, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-				Assert.Equal("22897 10 30 | ", InNewProgram(Describe));
+				Assert.Equal("22897 10 30 | |  ", InNewProgram(Describe));
 				InNewProgram(ChangeAndSave);
-				Assert.Equal("12345 7 30 SELECT N+1 (everywhere), Unbounded result set (SELECT 1)| Shop.Data", InNewProgram(Describe));
+				Assert.Equal("12345 7 30 SELECT N+1 (everywhere), Unbounded result set (SELECT 1)| Shop.Data| Npgsql.NpgsqlConnection, Npgsql Host=db", InNewProgram(Describe));
 			}
 			finally
 			{
@@ -55,7 +57,8 @@ namespace HibernatingRhinos.Profiler.Tests
 			var configuration = settings.Configuration;
 			var ignored = configuration.IgnoredAlertsOnStatements.Select(x => x.Alert + " (" + (x.Operation ?? "everywhere") + ")").OrderBy(x => x);
 			AppDomain.CurrentDomain.SetData("result", settings.ListenPort + " " + configuration.SelectNPlusOneThreshold + " " +
-				configuration.LargeNumberOfWritesThreshold + " " + string.Join(", ", ignored) + "| " + string.Join(", ", configuration.InfrastructureNamespaces));
+				configuration.LargeNumberOfWritesThreshold + " " + string.Join(", ", ignored) + "| " + string.Join(", ", configuration.InfrastructureNamespaces) +
+				"| " + settings.GetCurrentConnection()?.ConnectionTypeName + " " + settings.GetCurrentConnection()?.ConnectionString);
 		}
 
 		private static void ChangeAndSave()
@@ -66,6 +69,19 @@ namespace HibernatingRhinos.Profiler.Tests
 			settings.Configuration.LargeNumberOfWritesThreshold = 0;
 			settings.Configuration.IgnoredAlertsOnStatements.Add(new IgnoredAlertInfo { Alert = AlertInformation.UnboundedResultSet.Title, Operation = "SELECT 1" });
 			new SettingsDialogModel { namespaceToAdd = "Shop.Data", SelectedalertToDisable = "SELECT N+1" }.Ok();
+			var connection = new EditConnectionModel(new NoTracking()) { RequireConnection = true, ConnectionString = "Host=db" };
+			Assert.False(connection.CanSave);
+			connection.SelectedConnectionType = connection.ConnectionTypes.Single(x => x.ClassName.StartsWith("Npgsql"));
+			connection.Save();
+		}
+
+		private class NoTracking : ITrackingService
+		{
+			public void Track(string category, string action) { }
+			public void Track(string category, string action, string label) { }
+			public void Track(string category, string action, string label, int? value) { }
+			public void Initialize() { }
+			public void Dispose() { }
 		}
 	}
 }
