@@ -13,6 +13,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.ReportListViews
 	{
 		public Master()
 		{
+			InitializeComponent();
 		}
 	}
 }

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace HibernatingRhinos.Profiler.Client.Reports
+{
+	public partial class QueriesByUrlView : UserControl
+	{
+		public QueriesByUrlView()
+		{
+			InitializeComponent();
+		}
+	}
+}
