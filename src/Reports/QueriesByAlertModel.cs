@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.BackEnd.Reports;
-using HibernatingRhinos.Profiler.Client.Features.Configuration;
-using HibernatingRhinos.Profiler.Client.Features.Filter;
+using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+using HibernatingRhinos.Profiler.Client.Tracking;
 
 namespace HibernatingRhinos.Profiler.Client.Reports
 {
@@ -16,6 +16,12 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 	[Serializable]
 	public class QueriesByAlertModel : AbstractReportModel<AlertQueriesSnapshot, AlertQuery, QueryAggregation>
 	{
+		public QueriesByAlertModel(Func<IEnumerable<AlertQueriesSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+			: base(getSnapshot, filterService, trackingService)
+		{
+			DisplayName = "Queries By Alert";
+		}
+
         protected override IEnumerable<AlertQuery> UpdateExistingAndYieldNew(IEnumerable<AlertQueriesSnapshot> snapshots)
         {
             foreach (var snapshot in snapshots)

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.BackEnd.Reports;
-using HibernatingRhinos.Profiler.Client.Features.Configuration;
-using HibernatingRhinos.Profiler.Client.Features.Filter;
+using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+using HibernatingRhinos.Profiler.Client.Tracking;
 using System;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
@@ -15,6 +15,12 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 
     public class QueriesByIsolationLevelModel : AbstractReportModel<IsolationLevelQueriesSnapshot, IsolationLevelQuery, QueryAggregation>
     {
+        public QueriesByIsolationLevelModel(Func<IEnumerable<IsolationLevelQueriesSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+            : base(getSnapshot, filterService, trackingService)
+        {
+            DisplayName = "Queries By Isolation Level";
+        }
+
         protected override IEnumerable<IsolationLevelQuery> UpdateExistingAndYieldNew(IEnumerable<IsolationLevelQueriesSnapshot> snapshots)
         {
             foreach (var snapshot in snapshots)

@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.BackEnd.Reports;
-using HibernatingRhinos.Profiler.Client.Features.Configuration;
-using HibernatingRhinos.Profiler.Client.Features.Filter;
+using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+using HibernatingRhinos.Profiler.Client.Tracking;
 using System;
 using System.Linq;
-using HibernatingRhinos.Profiler.Client.Reports.Caching;
-using HibernatingRhinos.Profiler.Client.Reports.Messaging;
 using Newtonsoft.Json.Linq;
 
 namespace HibernatingRhinos.Profiler.Client.Reports
@@ -17,6 +15,12 @@ namespace HibernatingRhinos.Profiler.Client.Reports
     [Serializable]
     public class QueriesByMethodModel : AbstractReportModel<MethodQueriesSnapshot, MethodQuery, QueryAggregation>
     {
+        public QueriesByMethodModel(Func<IEnumerable<MethodQueriesSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+            : base(getSnapshot, filterService, trackingService)
+        {
+            DisplayName = "Queries By Method";
+        }
+
         protected override IEnumerable<MethodQuery> UpdateExistingAndYieldNew(IEnumerable<MethodQueriesSnapshot> snapshots)
         {
             foreach (var snapshot in snapshots)

@@ -3,14 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using HibernatingRhinos.Profiler.BackEnd.Reports;
+using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+using HibernatingRhinos.Profiler.Client.Tracking;
 
 namespace HibernatingRhinos.Profiler.Client.Reports
 {
 	[Serializable]
 	public class QueriesByTableModel : AbstractReportModel<TableQueriesSnapshot, TableQuery, QueryAggregation>
 	{
+		public QueriesByTableModel(Func<IEnumerable<TableQueriesSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+			: base(getSnapshot, filterService, trackingService)
+		{
+			DisplayName = "Queries By Table";
+		}
+
 		protected override IEnumerable<TableQuery> UpdateExistingAndYieldNew(
 			IEnumerable<TableQueriesSnapshot> snapshots)
 		{

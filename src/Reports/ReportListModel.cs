@@ -6,8 +6,10 @@ using System;
 using System.Linq;
 using Caliburn.Micro;
 using HibernatingRhinos.Profiler.BackEnd;
+using HibernatingRhinos.Profiler.BackEnd.Profiles;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Reports.Cosmos;
 using HibernatingRhinos.Profiler.Client.Tracking;
 using Action = System.Action;
 
@@ -18,6 +20,27 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 		public ReportListModel(BackendBridge backendBridge, FilterServiceModel filterService, ITrackingService trackingService)
 		{
 			DisplayName = "ANALYSIS";
+			var reports = backendBridge.Reports;
+			if (Profile.Current is CosmosDBProfile)
+				Items.AddRange(new IReport[]
+				{
+					new ExpensiveRequestsModel(reports.ExpensiveRequests.GetReportSnapshot, filterService, trackingService),
+					new RequestsByUrlModel(reports.RequestsByUrl.GetReportSnapshot, filterService, trackingService),
+					new RequestsByMethodModel(reports.RequestsByMethod.GetReportSnapshot, filterService, trackingService),
+					new RequestsByCollectionModel(reports.RequestsByCollection.GetReportSnapshot, filterService, trackingService),
+					new RequestsByConsistencyLevelModel(reports.RequestsByConsistencyLevel.GetReportSnapshot, filterService, trackingService),
+					new RequestsByAlertsModel(reports.RequestsByAlert.GetReportSnapshot, filterService, trackingService)
+				});
+			else
+				Items.AddRange(new IReport[]
+				{
+					new UniqueQueriesModel(reports.UniqueQueries.GetReportSnapshot, filterService, trackingService),
+					new QueriesByMethodModel(reports.QueriesByMethod.GetReportSnapshot, filterService, trackingService),
+					new QueriesByUrlModel(reports.QueriesByUrl.GetReportSnapshot, filterService, trackingService),
+					new QueriesByIsolationLevelModel(reports.QueriesByIsolationLevel.GetReportSnapshot, filterService, trackingService),
+					new QueriesByTableModel(reports.QueriesByTable.GetReportSnapshot, filterService, trackingService),
+					new QueriesByAlertModel(reports.QueriesByAlert.GetReportSnapshot, filterService, trackingService)
+				});
 		}
 
 		protected override void OnInitialize()

@@ -7,6 +7,7 @@ using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.BackEnd.Reports;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Tracking;
 using Newtonsoft.Json.Linq;
 using System.Windows.Input;
 using System.Xml.Linq;
@@ -22,6 +23,17 @@ namespace HibernatingRhinos.Profiler.Client.Reports
         private EventHandler filterServiceOnFiltersChanged;
         public override string JsonReportName => "uniqueQueries";
         public override bool FilteringSupported => true;
+
+        public UniqueQueriesModel(Func<IEnumerable<QueryAggregationSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+            : base(trackingService, getSnapshot)
+        {
+            this.filterService = filterService;
+            DisplayName = "Unique Queries";
+            StatementsCollection = new CollectionViewSource { Source = unfilteredQueries };
+            filterServiceOnFiltersChanged = FilterServiceOnFiltersChanged;
+            filterService.FiltersChanged += filterServiceOnFiltersChanged;
+            ApplyFilters();
+        }
 
         public CollectionViewSource StatementsCollection { get; set; }
 

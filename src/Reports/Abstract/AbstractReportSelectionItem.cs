@@ -7,7 +7,6 @@ using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Tracking;
-using HibernatingRhinos.Profiler.Client.Tracking.Actions;
 using Caliburn.Micro;
 
 namespace HibernatingRhinos.Profiler.Client.Reports.Abstract

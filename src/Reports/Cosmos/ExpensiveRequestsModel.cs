@@ -12,6 +12,7 @@ using HibernatingRhinos.Profiler.BackEnd.Reports;
 using HibernatingRhinos.Profiler.BackEnd.Reports.Cosmos;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Tracking;
 using Newtonsoft.Json.Linq;
 
 namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
@@ -22,6 +23,20 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
         private EventHandler filterserviceOnFiltersChanged;
         private ExpensiveRequests requestsByDuration;
         private ExpensiveRequests requestsByRequestCharge;
+
+        public ExpensiveRequestsModel(Func<ExpensiveRequestsSnapshot> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+            : base(trackingService, getSnapshot)
+        {
+            filterservice = filterService;
+            DisplayName = "Expensive Operations";
+            requestsByDuration = new ExpensiveRequests("Duration", filterService, trackingService);
+            requestsByRequestCharge = new ExpensiveRequests("Request Charge", filterService, trackingService);
+            ExpensiveRequests = new ObservableCollection<ExpensiveRequests> { requestsByDuration, requestsByRequestCharge };
+            ExpensiveRequestsCollection = new CollectionViewSource { Source = ExpensiveRequests };
+            filterserviceOnFiltersChanged = OnFiltersChanged;
+            filterService.FiltersChanged += filterserviceOnFiltersChanged;
+            ApplyFilters();
+        }
 
         public void NextItem()
         {

@@ -4,14 +4,22 @@ using System.Linq;
 using System.Xml.Linq;
 using HibernatingRhinos.Profiler.BackEnd.Profiles;
 using HibernatingRhinos.Profiler.BackEnd.Reports.Cosmos;
+using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Reports.Abstract;
+using HibernatingRhinos.Profiler.Client.Tracking;
 using Newtonsoft.Json.Linq;
 
 namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 {
     public class RequestsByCollectionModel : AbstractReportModel<CollectionRequestsSnapshot, CollectionRequest, RequestAggregation>
     {
+        public RequestsByCollectionModel(Func<IEnumerable<CollectionRequestsSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+            : base(getSnapshot, filterService, trackingService)
+        {
+            DisplayName = "Operations By Container";
+        }
+
         protected override IEnumerable<CollectionRequest> UpdateExistingAndYieldNew(IEnumerable<CollectionRequestsSnapshot> snapshots)
         {
             foreach (var snapshot in snapshots)

@@ -18,6 +18,12 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 	public class RequestsByMethodModel :
 		AbstractReportModel<MethodRequestsSnapshot, MethodRequest, RequestAggregation>
 	{
+		public RequestsByMethodModel(Func<IEnumerable<MethodRequestsSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+			: base(getSnapshot, filterService, trackingService)
+		{
+			DisplayName = "Operations By Method";
+		}
+
 		protected override IEnumerable<MethodRequest> UpdateExistingAndYieldNew(
 			IEnumerable<MethodRequestsSnapshot> snapshots)
 		{

@@ -17,6 +17,12 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 	public class RequestsByUrlModel :
 		AbstractReportModel<UrlRequestsSnapshot, UrlRequest, RequestAggregation>
 	{
+		public RequestsByUrlModel(Func<IEnumerable<UrlRequestsSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+			: base(getSnapshot, filterService, trackingService)
+		{
+			DisplayName = "Operations By Url";
+		}
+
 
 		protected override IEnumerable<UrlRequest> UpdateExistingAndYieldNew(
 			IEnumerable<UrlRequestsSnapshot> snapshots)
