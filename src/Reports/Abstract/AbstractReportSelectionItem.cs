@@ -61,7 +61,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Abstract
 
 		private bool FilterStatements(object statement)
 		{
-			return filterService.FilterStatement(((IFilterableStatementSnapshot)statement));
+			return filterService.FilterReportItem(statement);
 		}
 
 		public void Clear()

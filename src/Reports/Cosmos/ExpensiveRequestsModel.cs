@@ -12,6 +12,7 @@ using HibernatingRhinos.Profiler.BackEnd.Reports;
 using HibernatingRhinos.Profiler.BackEnd.Reports.Cosmos;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Reports.Abstract;
 using HibernatingRhinos.Profiler.Client.Tracking;
 using Newtonsoft.Json.Linq;
 
@@ -74,7 +75,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 
         private bool FilterStatements(object statement)
         {
-            return filterservice.FilterStatement((IFilterableStatementSnapshot)statement);
+            return filterservice.FilterReportItem(statement);
         }
 
         private void OnFiltersChanged(object sender, EventArgs args)
