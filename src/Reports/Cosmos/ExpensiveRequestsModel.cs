@@ -60,7 +60,6 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
             {
                 expensiveRequest.Clear();
             }
-            ExpensiveRequests.Clear();
             NotifyOfPropertyChange(string.Empty);
             NotifyOfPropertyChange(() => ExpensiveRequests);
         }
