@@ -69,6 +69,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 var jsonReports = new StringBuilder();
                 foreach(var report in reports)
                 {
+                    ((IPoller)report).TimerTicked(this, EventArgs.Empty);
                     var json = report.ExportReportToJsonString();
                     jsonReports.Append("var ").Append(report.JsonReportName).Append(" = ")
                         .Append(json)
@@ -128,8 +129,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
             private readonly SessionListModel sessions;
             private static readonly ILog logger = LogManager.GetLog(typeof(ExportToXml));
 
-            public static XNamespace Namespace =>
-                "http://reports.hibernatingrhinos.example/" + Profile.CurrentProfile + ".Profiler/2020/05";
+            public static XNamespace Namespace => ReportBase.Namespace;
 
             public ExportToXml(
                 Stream fileStream, IEnumerable<IReport> reports, SessionListModel sessions)
