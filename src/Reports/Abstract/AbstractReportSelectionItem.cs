@@ -7,7 +7,6 @@ using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
 using HibernatingRhinos.Profiler.Client.Tracking;
-using HibernatingRhinos.Profiler.Client.Tracking.Actions;
 using Caliburn.Micro;
 
 namespace HibernatingRhinos.Profiler.Client.Reports.Abstract
@@ -62,7 +61,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Abstract
 
 		private bool FilterStatements(object statement)
 		{
-			return filterService.FilterStatement(((IFilterableStatementSnapshot)statement));
+			return filterService.FilterReportItem(statement);
 		}
 
 		public void Clear()
