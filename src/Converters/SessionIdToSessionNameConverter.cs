@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
+using HibernatingRhinos.Profiler.BackEnd.Profiles;
 
 namespace HibernatingRhinos.Profiler.Client.Converters
 {
