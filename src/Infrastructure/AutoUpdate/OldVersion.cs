@@ -23,11 +23,23 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure.AutoUpdate
 
 			// Example: latest 120 and current 105 give an offset of 15, so the first message is
 			// shown; current 90 gives 30, so the second message is shown.
-			var versionOffset = latestBuild - currentBuild;
-
-			if (versionOffset < 10)
+			var message = GetWarningMessage(latestBuild - currentBuild);
+			if (message == null)
 				return;
 
+		    message = ProfileExtensions.Translate(Profile.Current, message, true);
+
+		    AskIfUserWantsToUpgrade(message);
+		}
+
+		/// <summary>
+		/// The warning for a build that lags the latest by versionOffset builds, still with its
+		/// [[profile]] tokens; null when it lags by fewer than 10.
+		/// </summary>
+		public static string GetWarningMessage(int versionOffset)
+		{
+			if (versionOffset < 10)
+				return null;
 
 			var message = "Your [[profile]] Profiler version is too old, you need to download the new version to continue with [[profile]] Profiler.";
 			message += Environment.NewLine;
@@ -42,9 +54,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure.AutoUpdate
                 message += "Do you want to go to the [[profile]] Profiler download page?";
 			}
 
-		    message = ProfileExtensions.Translate(Profile.Current, message, true);
-
-		    AskIfUserWantsToUpgrade(message);
+			return message;
 		}
 
 		public static bool IsDevelopmentBuild
