@@ -1,7 +1,8 @@
 /*
  * What the user chose and what the program keeps between runs: the port to listen on, the
  * backend's configuration (alert thresholds, ignored alerts), the database connection for running
- * statements again, the filters, the remote connections and the details for error reports.
+ * statements again, the filters, the remote connections, the details for error reports and
+ * whether the licence agreement was accepted.
  */
 using System;
 using System.Collections.Generic;
@@ -33,6 +34,7 @@ namespace HibernatingRhinos.Profiler.Client.Settings
 		public string EmailAddress { get; set; }
 		public Guid UserId { get; set; }
 		public bool AutoUpdate { get; set; }
+		public bool LicenseAgreementAccepted { get; set; }
 
 		/// <summary>
 		/// The connection to run statements on; null when none was chosen.

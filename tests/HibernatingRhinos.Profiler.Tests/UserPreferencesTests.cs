@@ -14,6 +14,7 @@ namespace HibernatingRhinos.Profiler.Tests
 	/// The holder loads once per program, so each step runs as a new program (an application
 	/// domain) whose local application data folder (XDG_DATA_HOME under Mono) is a temp folder.
 	/// </summary>
+	[Collection("Local application data")]
 	public class UserPreferencesTests
 	{
 		[Fact]

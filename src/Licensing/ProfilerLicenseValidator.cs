@@ -3,7 +3,7 @@ using HibernatingRhinos.Profiler.BackEnd.Profiles;
 using Rhino.Licensing;
 using Rhino.Licensing.Discovery;
 
-namespace HibernatingRhinos.Profiler.Client.Model
+namespace HibernatingRhinos.Profiler.Client.Licensing
 {
 	internal sealed class ProfilerLicenseValidator : LicenseValidator
 	{
