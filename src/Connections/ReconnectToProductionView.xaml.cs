@@ -1,5 +1,6 @@
 /*
- * Code-behind for the reconnect view, whose markup shows an exception message control.
+ * Code-behind for the reconnect view, whose markup shows an exception message control, the
+ * question and the Reconnect button.
  */
 using System.Windows.Controls;
 
@@ -9,6 +10,7 @@ namespace HibernatingRhinos.Profiler.Client.Connections
     {
         public ReconnectToProductionView()
         {
+            InitializeComponent();
         }
     }
 }
