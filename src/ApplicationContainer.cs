@@ -9,6 +9,9 @@ using Castle.Windsor;
 using HibernatingRhinos.Profiler.BackEnd;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.Client.CaliburnInfrastructure;
+using HibernatingRhinos.Profiler.Client.Connections;
+using HibernatingRhinos.Profiler.Client.Infrastructure.AutoUpdate;
+using HibernatingRhinos.Profiler.Client.Licensing;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Reports;
 using HibernatingRhinos.Profiler.Client.Sessions;
@@ -36,6 +39,13 @@ namespace HibernatingRhinos.Profiler.Client
 				Component.For<ReportListModel>(),
 				Component.For<FilterServiceModel>(),
 				Component.For<StatisticsModel>(),
+				Component.For<ApplicationMenuModel>(),
+				Component.For<LicenseInformationModel>(),
+				Component.For<ProfilerAutoUpdate>(),
+				Component.For<RemoteConnectionRepository>(),
+				Component.For<LicenseAgreementModel>().LifestyleTransient(),
+				Component.For<ReconnectToProductionModel>().LifestyleTransient(),
+				Component.For<EditConnectionModel>().LifestyleTransient(),
 				Component.For<SessionRenameModel>().LifestyleTransient(),
 				Component.For<SettingsDialogModel>().LifestyleTransient());
 		}

@@ -17,9 +17,11 @@ using HibernatingRhinos.Profiler.BackEnd;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.BackEnd.ModelBuilding;
 using HibernatingRhinos.Profiler.BackEnd.Profiles;
+using HibernatingRhinos.Profiler.Client.Connections;
 using HibernatingRhinos.Profiler.Client.Controls;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Infrastructure;
+using HibernatingRhinos.Profiler.Client.Licensing;
 using HibernatingRhinos.Profiler.Client.Sessions;
 using HibernatingRhinos.Profiler.Client.Settings;
 using HibernatingRhinos.Profiler.Client.Statements;
@@ -44,12 +46,17 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		private int recentStatementSnapshotsPosition;
 
 		public ApplicationModel(BackendBridge backend, NavigatorModel navigator, StatisticsModel statistics,
-			FilterServiceModel filterService, ITrackingService trackingService, IEventAggregator eventAggregator)
+			FilterServiceModel filterService, ITrackingService trackingService, IEventAggregator eventAggregator,
+			ApplicationMenuModel mainMenu, LicenseInformationModel licenseInfo, RemoteConnectionRepository connections)
 		{
 			this.backend = backend;
 			this.filterService = filterService;
 			this.eventAggregator = eventAggregator;
 			Navigator = navigator;
+			MainMenu = mainMenu;
+			LicenseInfo = licenseInfo;
+			Connections = connections;
+			connections.ConnectionAlert += (sender, args) => Execute.OnUIThread(() => Dialog.ShowMessage(Profile.CurrentProfileDisplayName, args.Alert.Message));
 			Statistics = statistics;
 			TrackingService = trackingService;
 			AttachedApplications = new ObservableCollection<AttachedApplication>();
@@ -65,6 +72,9 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		public static bool IsTrackLatestStatements { get; set; }
 
 		public NavigatorModel Navigator { get; private set; }
+		public ApplicationMenuModel MainMenu { get; private set; }
+		public LicenseInformationModel LicenseInfo { get; private set; }
+		public RemoteConnectionRepository Connections { get; private set; }
 		public StatisticsModel Statistics { get; private set; }
 		public ITrackingService TrackingService { get; private set; }
 		public ObservableCollection<AttachedApplication> AttachedApplications { get; private set; }
@@ -80,6 +90,11 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		/// While paused, the backend's changes are not taken.
 		/// </summary>
 		public bool IsCurrentlyPaused { get; set; }
+
+		public void Activate()
+		{
+			((IActivate)this).Activate();
+		}
 
 		public void Start()
 		{
@@ -285,6 +300,11 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		public void EditFilters()
 		{
 			Dialog.Show(filterService, "Edit");
+		}
+
+		public void ShowConnections()
+		{
+			Dialog.Show(Connections);
 		}
 
 		public void EditSettings()

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using HibernatingRhinos.Profiler.Client.Startup.Commands;
 using HibernatingRhinos.Profiler.Client.Startup.Logic;
 
 namespace HibernatingRhinos.Profiler.Client.Startup

@@ -125,24 +125,5 @@ namespace HibernatingRhinos.Profiler.Tests
 				Assert.Null(bridge.Notifications.GetBackendNotificationsSinceLastRequest(0).ChangedSessions);
 			}
 		}
-
-		[Fact]
-		public void A_shutdown_record_raises_ShutdownAndOutputReport()
-		{
-			using (var bridge = new BackendBridge())
-			{
-				var port = FakeAppender.FreePort();
-				var id = bridge.Start(port, null);
-				var raised = new ManualResetEventSlim();
-				bridge.Notifications.ShutdownAndOutputReport += () =>
-				{
-					bridge.DisposeOf(id);
-					raised.Set();
-				};
-				using (var appender = new FakeAppender(port))
-					appender.Send(MessageType.ShutdownProfParams, null);
-				Assert.True(raised.Wait(TimeSpan.FromSeconds(10)));
-			}
-		}
 	}
 }

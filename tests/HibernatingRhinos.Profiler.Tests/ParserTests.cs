@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
+using HibernatingRhinos.Profiler.BackEnd;
 using HibernatingRhinos.Profiler.Client.Startup;
 using HibernatingRhinos.Profiler.Client.Startup.Logic;
 using Xunit;
@@ -7,27 +10,24 @@ namespace HibernatingRhinos.Profiler.Tests
 {
 	public class ParserTests
 	{
-		// The field kinds of ProfArguments.
-		public class Arguments
-		{
-			public bool CmdLineMode;
-			public int Port;
-			public string InputFile;
-			public ReportFormat[] ReportFormat = new ReportFormat[1];
-		}
-
 		[Fact]
-		public void ParseArguments_fills_switches_named_after_public_fields()
+		public void Each_command_line_gives_its_start_with_its_values()
 		{
-			var target = new Arguments();
+			Assert.Equal("StandardGuiCommand", StartupParser.ParseCommandLineArguments(new string[0]).GetType().Name);
 
-			var ok = Parser.ParseArguments(new[] { "/cmdlinemode", "-Port:8081", "/InputFile:C:\\a capture", "/ReportFormat:html", "/reportformat:Xml" }, target, _ => { });
+			var commandLine = StartupParser.ParseCommandLineArguments(new[]
+			{
+				"/cmdlinemode", "-Port:8081", "/InputFile:C:\\a capture", "/File:report", "/ReportFormat:html", "/reportformat:Xml"
+			});
+			var arguments = StartupParser.CurrentArguments;
+			Assert.IsType<CommandLineCommand>(commandLine);
+			Assert.Equal(8081, arguments.SpecifiedPortOrDefaultPort);
+			Assert.Equal("C:\\a capture", arguments.InputFile);
+			Assert.Equal("report", arguments.File);
+			Assert.Equal(new[] { ReportFormat.Html, ReportFormat.Xml }, arguments.ReportFormat);
 
-			Assert.True(ok);
-			Assert.True(target.CmdLineMode);
-			Assert.Equal(8081, target.Port);
-			Assert.Equal("C:\\a capture", target.InputFile);
-			Assert.Equal(new[] { ReportFormat.Html, ReportFormat.Xml }, target.ReportFormat);
+			Assert.IsType<ShutdownCommand>(StartupParser.ParseCommandLineArguments(new[] { "/Shutdown", "/Port:8081" }));
+			Assert.Equal(new[] { ReportFormat.Json }, new ProfArguments().ReportFormat);
 		}
 
 		[Theory]
@@ -39,8 +39,23 @@ namespace HibernatingRhinos.Profiler.Tests
 		{
 			var reported = new List<string>();
 
-			Assert.False(Parser.ParseArguments(new[] { arg }, new Arguments(), reported.Add));
+			Assert.False(Parser.ParseArguments(new[] { arg }, new ProfArguments(), reported.Add));
 			Assert.Contains(named, Assert.Single(reported));
+		}
+
+		[Fact]
+		public void ShutdownCommand_stops_a_listening_bridge()
+		{
+			using (var bridge = new BackendBridge())
+			{
+				var port = FakeAppender.FreePort();
+				bridge.Start(port, null);
+				var raised = new ManualResetEventSlim();
+				bridge.Notifications.ShutdownAndOutputReport += raised.Set;
+
+				Assert.Equal(0, new ShutdownCommand(port).Execute());
+				Assert.True(raised.Wait(TimeSpan.FromSeconds(10)));
+			}
 		}
 	}
 }
