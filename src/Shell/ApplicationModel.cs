@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -54,6 +55,14 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 			this.eventAggregator = eventAggregator;
 			Navigator = navigator;
 			MainMenu = mainMenu;
+			PropertyChangedEventHandler onActiveItem = (sender, args) =>
+			{
+				if (args.PropertyName == "ActiveItem")
+					NotifyOfPropertyChange(() => ActiveItem);
+			};
+			navigator.PropertyChanged += onActiveItem;
+			navigator.Sessions.PropertyChanged += onActiveItem;
+			navigator.Reports.PropertyChanged += onActiveItem;
 			LicenseInfo = licenseInfo;
 			Connections = connections;
 			connections.ConnectionAlert += (sender, args) => Execute.OnUIThread(() => Dialog.ShowMessage(Profile.CurrentProfileDisplayName, args.Alert.Message));
@@ -73,6 +82,18 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 
 		public NavigatorModel Navigator { get; private set; }
 		public ApplicationMenuModel MainMenu { get; private set; }
+
+		/// <summary>
+		/// What the main area shows: the session item or the report chosen in the navigator.
+		/// </summary>
+		public object ActiveItem
+		{
+			get
+			{
+				var list = Navigator.ActiveItem as IHaveActiveItem;
+				return list == null ? null : list.ActiveItem;
+			}
+		}
 		public LicenseInformationModel LicenseInfo { get; private set; }
 		public RemoteConnectionRepository Connections { get; private set; }
 		public StatisticsModel Statistics { get; private set; }
@@ -94,6 +115,17 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		public void Activate()
 		{
 			((IActivate)this).Activate();
+		}
+
+		/// <summary>
+		/// The navigator and the statistics are shown by the shell's view, not conducted by it, so
+		/// they are activated with it and start polling.
+		/// </summary>
+		protected override void OnActivate()
+		{
+			((IActivate)Navigator).Activate();
+			((IActivate)Statistics).Activate();
+			base.OnActivate();
 		}
 
 		public void Start()
