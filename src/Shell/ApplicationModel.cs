@@ -54,6 +54,9 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 			this.filterService = filterService;
 			this.eventAggregator = eventAggregator;
 			Navigator = navigator;
+			FilterService = filterService;
+			foreach (var filter in UserPreferencesHolder.UserSettings.Filters)
+				filterService.Filters.Add(filter);
 			MainMenu = mainMenu;
 			PropertyChangedEventHandler onActiveItem = (sender, args) =>
 			{
@@ -81,6 +84,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 		public static bool IsTrackLatestStatements { get; set; }
 
 		public NavigatorModel Navigator { get; private set; }
+		public FilterServiceModel FilterService { get; private set; }
 		public ApplicationMenuModel MainMenu { get; private set; }
 
 		/// <summary>
@@ -327,11 +331,6 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 			var format = new[] { ReportFormat.Json, ReportFormat.Html, ReportFormat.Xml }[dialog.FilterIndex - 1];
 			using (var stream = File.Create(dialog.FileName))
 				new ExportModel(Navigator.Reports.Items, Navigator.Sessions, TrackingService).Execute(stream, format);
-		}
-
-		public void EditFilters()
-		{
-			Dialog.Show(filterService, "Edit");
 		}
 
 		public void ShowConnections()
