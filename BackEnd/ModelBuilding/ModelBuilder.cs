@@ -193,7 +193,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.ModelBuilding
 				InternalSessionId = session.InternalId,
 				Position = session.Statements.Count + 1,
 				Timestamp = ToDateTime(message.Timestamp),
-				ThreadId = message.ThreadId,
 				RawSql = sql ?? "",
 				Url = session.Url,
 				Kind = message.Type,

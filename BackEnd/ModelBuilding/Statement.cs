@@ -30,7 +30,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.ModelBuilding
 		public Guid InternalSessionId { get; set; }
 		public int Position { get; set; }
 		public DateTime Timestamp { get; set; }
-		public int ThreadId { get; set; }
 		public string RawSql { get; set; }
 		public string FormattedSql { get; set; }
 		public string ShortSql { get; set; }
