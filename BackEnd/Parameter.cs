@@ -27,7 +27,7 @@ namespace HibernatingRhinos.Profiler
 			switch (dbType)
 			{
 				case DbType.Boolean:
-					return value == "1" || bool.Parse(value);
+					return value == "1" || (value != "0" && bool.Parse(value));
 				case DbType.Byte:
 				case DbType.SByte:
 				case DbType.Int16:

@@ -74,8 +74,9 @@ namespace HibernatingRhinos.Profiler.Tests
 		[InlineData("MariaDB")]
 		public void A_captured_select_runs_with_its_parameters_and_returns_the_rows(string server)
 		{
-			var executer = new QueryExecuter(Captured(Join + " WHERE o.total > @p0 ORDER BY o.id", true,
-				new Parameter { Name = "@p0", Value = "15.5", Type = "Decimal" }));
+			var executer = new QueryExecuter(Captured(Join + " WHERE o.total > @p0 AND @p1 = FALSE ORDER BY o.id", true,
+				new Parameter { Name = "@p0", Value = "15.5", Type = "Decimal" },
+				new Parameter { Name = "@p1", Value = "0", Type = "Boolean" }));
 
 			Assert.Empty(Run(executer, Connection(server)));
 			var rows = executer.Data.Tables.Cast<DataTable>().Single().Rows.Cast<DataRow>();
