@@ -76,6 +76,7 @@ namespace HibernatingRhinos.Profiler.BackEnd.ModelBuilding
 					RequestHeaders = Cosmos.RequestHeaders,
 					ResponseHeaders = Cosmos.ResponseHeaders,
 					ClientDiagnosticStatistics = Cosmos.ClientDiagnosticStatistics,
+					RequestCharge = Cosmos.ResponseHeaders != null && Cosmos.ResponseHeaders.HasRequestCharge ? Cosmos.ResponseHeaders.RequestCharge : (double?)null,
 				};
 			}
 			else

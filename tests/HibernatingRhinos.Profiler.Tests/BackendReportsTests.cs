@@ -3,6 +3,7 @@ using System.Linq;
 using HibernatingRhinos.Profiler.Appender.CosmosDB.Integration;
 using HibernatingRhinos.Profiler.Appender.Messages;
 using HibernatingRhinos.Profiler.BackEnd;
+using HibernatingRhinos.Profiler.BackEnd.Bridge.Cosmos;
 using Xunit;
 using MessageType = HibernatingRhinos.Profiler.Appender.Messages.MessageWrapper.Types.MessageType;
 
@@ -150,7 +151,7 @@ namespace HibernatingRhinos.Profiler.Tests
 		}
 
 		[Fact]
-		public void Expensive_cosmos_operations_order_by_duration_and_by_request_charge()
+		public void Cosmos_operations_carry_their_request_charge_and_order_by_duration_and_by_it()
 		{
 			using (var bridge = new BackendBridge())
 			{
@@ -169,7 +170,8 @@ namespace HibernatingRhinos.Profiler.Tests
 							.Send(MessageType.StatementDuration, SessionA, m => m.Duration = new DurationInfo { StatementId = operation.Item1, TotalMs = operation.Item2 });
 					}
 				}
-				FakeAppender.WaitFor(bridge, n => n.ChangedStatements != null && n.ChangedStatements.Count(x => x.Duration.Value != null) == 2);
+				var notification = FakeAppender.WaitFor(bridge, n => n.ChangedStatements != null && n.ChangedStatements.Count(x => x.Duration.Value != null) == 2);
+				Assert.Equal(new double?[] { 1, 9 }, notification.ChangedStatements.Select(x => ((CosmosRequestOperationSnapshot)x.CreateSnapshot()).RequestCharge).OrderBy(x => x));
 
 				var expensive = bridge.Reports.ExpensiveRequests.GetReportSnapshot();
 				Assert.Equal(new[] { "slow", "costly" }, expensive.ExpensiveRequestsByDuration.Select(x => x.ShortRequestInfo));
