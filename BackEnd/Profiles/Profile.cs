@@ -45,7 +45,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.Profiles
 		public string HomeUrl { get { return Setting("HomeUrl"); } }
 		public string AboutUrl { get { return Setting("AboutUrl"); } }
 		public string ErrorUrl { get { return Setting("ErrorUrl"); } }
-		public string CommercialSupportUrl { get { return Setting("CommercialSupportUrl"); } }
 		public string TrialUrl { get { return Setting("TrialUrl"); } }
 		public string TrialExtendedUrl { get { return Setting("TrialExtendedUrl"); } }
 		public string SiteTrialUrl { get { return Setting("SiteTrialUrl"); } }

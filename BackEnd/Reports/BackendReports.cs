@@ -12,7 +12,6 @@ using HibernatingRhinos.Profiler.Appender.StackTraces;
 using HibernatingRhinos.Profiler.BackEnd.Messages;
 using HibernatingRhinos.Profiler.BackEnd.ModelBuilding;
 using HibernatingRhinos.Profiler.BackEnd.Reports.Cosmos;
-using MessageType = HibernatingRhinos.Profiler.Appender.Messages.MessageWrapper.Types.MessageType;
 
 namespace HibernatingRhinos.Profiler.BackEnd.Reports
 {
@@ -44,18 +43,16 @@ namespace HibernatingRhinos.Profiler.BackEnd.Reports
 		{
 			this.model = model;
 			UniqueQueries = Source(x => Aggregate(Queries(x)));
-			ExpensiveQueries = Source(x => Aggregate(Queries(x)).OrderByDescending(q => q.AverageDuration).Take(ExpensiveCount).ToArray());
 			QueriesByUrl = Source(x => Group(Queries(x), s => One(s.Url),
 				g => new UrlQueriesSnapshot { Url = g.Key, Statements = Aggregate(g) }));
 			QueriesByMethod = Source(x => Group(Queries(x), s => One(Caller(s)),
-				g => new MethodQueriesSnapshot { Name = Caller(g.First()).Method, TypeName = Caller(g.First()).Type, FullName = g.Key, Statements = Aggregate(g) }));
+				g => new MethodQueriesSnapshot { FullName = g.Key, Statements = Aggregate(g) }));
 			QueriesByIsolationLevel = Source(x => Group(Queries(x), s => One(s.IsolationLevel),
-				g => new IsolationLevelQueriesSnapshot { IsolationLevel = g.Key, SessionId = g.First().InternalSessionId.ToString(), Statements = Aggregate(g) }));
+				g => new IsolationLevelQueriesSnapshot { IsolationLevel = g.Key, Statements = Aggregate(g) }));
 			QueriesByTable = Source(x => Group(Queries(x), s => s.Tables,
 				g => new TableQueriesSnapshot { Name = g.Key, Statements = Aggregate(g) }));
 			QueriesByAlert = Source(x => Group(Queries(x), s => s.Alerts.Distinct(),
 				g => new AlertQueriesSnapshot { Alert = g.Key, Statements = Aggregate(g) }));
-			OverallUsage = Source(Usage);
 
 			ExpensiveRequests = Source(x =>
 			{
@@ -82,10 +79,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.Reports
 		/// Unique queries, the most repeated first.
 		/// </summary>
 		public ReportSource<QueryAggregationSnapshot[]> UniqueQueries { get; private set; }
-		/// <summary>
-		/// The queries of the longest average duration, longest first.
-		/// </summary>
-		public ReportSource<QueryAggregationSnapshot[]> ExpensiveQueries { get; private set; }
 		public ReportSource<UrlQueriesSnapshot[]> QueriesByUrl { get; private set; }
 		public ReportSource<MethodQueriesSnapshot[]> QueriesByMethod { get; private set; }
 		/// <summary>
@@ -94,7 +87,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.Reports
 		public ReportSource<IsolationLevelQueriesSnapshot[]> QueriesByIsolationLevel { get; private set; }
 		public ReportSource<TableQueriesSnapshot[]> QueriesByTable { get; private set; }
 		public ReportSource<AlertQueriesSnapshot[]> QueriesByAlert { get; private set; }
-		public ReportSource<OverallUsageSnapshot> OverallUsage { get; private set; }
 
 		public ReportSource<ExpensiveRequestsSnapshot> ExpensiveRequests { get; private set; }
 		public ReportSource<UrlRequestsSnapshot[]> RequestsByUrl { get; private set; }
@@ -189,31 +181,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.Reports
 				AverageRequestCharge = g.Average(x => x.Cosmos.ResponseHeaders != null && x.Cosmos.ResponseHeaders.HasRequestCharge ? x.Cosmos.ResponseHeaders.RequestCharge : (double?)null),
 				RelatedSessions = RelatedSessions(g)
 			}).OrderByDescending(x => x.Count).ToArray();
-		}
-
-		private static OverallUsageSnapshot Usage(IList<LiveSession> sessions)
-		{
-			var statements = sessions.SelectMany(x => x.Statements).ToArray();
-			var queries = statements.Where(x => x.IsTransaction == false).ToArray();
-			var alerts = statements.SelectMany(x => x.Alerts).GroupBy(x => x)
-				.Select(x => (IAggregatedAlertSnapshot)new AggregatedAlertSnapshot { Alert = x.Key, Count = x.Count() })
-				.ToArray();
-			var entities = sessions.SelectMany(x => x.Entities).GroupBy(x => x.Key, x => x.Value.Count)
-				.ToDictionary(x => x.Key, x => new TotalAndAverage { Total = x.Sum(), Average = (double)x.Sum() / sessions.Count });
-			return new OverallUsageSnapshot
-			{
-				AggregatedAlerts = alerts,
-				AggregatedEntities = entities,
-				AverageEntitiesLoadedPerSession = sessions.Count == 0 ? 0 : sessions.Average(x => x.EntitiesLoaded),
-				AverageQueryRowCount = queries.Where(x => x.CountOfRows.Length > 0).Average(x => (double?)x.CountOfRows.Sum()),
-				AverageStatementsPerSession = sessions.Count == 0 ? 0 : (double)queries.Length / sessions.Count,
-				CountOfSessions = sessions.Count,
-				NumberOfAlerts = alerts.Sum(x => x.Count),
-				NumberOfEntitiesTypes = entities.Count,
-				NumberOfTransactions = statements.Count(x => x.Kind == MessageType.TransactionBegin),
-				NumberOfTransactionCommits = statements.Count(x => x.Kind == MessageType.TransactionCommit),
-				NumberOfTransactionRollbacks = statements.Count(x => x.Kind == MessageType.TransactionRollback)
-			};
 		}
 	}
 }

@@ -32,8 +32,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.Reports
 
 	public class MethodQueriesSnapshot
 	{
-		public string Name { get; set; }
-		public string TypeName { get; set; }
 		public string FullName { get; set; }
 		public IEnumerable<QueryAggregationSnapshot> Statements { get; set; }
 	}
@@ -41,10 +39,6 @@ namespace HibernatingRhinos.Profiler.BackEnd.Reports
 	public class IsolationLevelQueriesSnapshot
 	{
 		public string IsolationLevel { get; set; }
-		/// <summary>
-		/// The first session whose statements ran at this isolation level.
-		/// </summary>
-		public string SessionId { get; set; }
 		public IEnumerable<QueryAggregationSnapshot> Statements { get; set; }
 	}
 

@@ -93,8 +93,6 @@ namespace HibernatingRhinos.Profiler.Tests
 			{
 				var groups = bridge.Reports.QueriesByMethod.GetReportSnapshot();
 				Assert.Equal(new[] { "Shop.OrdersController.Index", "Shop.CartsController.Index" }, groups.Select(x => x.FullName));
-				Assert.Equal("Index", groups[0].Name);
-				Assert.Equal("Shop.OrdersController", groups[0].TypeName);
 				Assert.Equal(SelectOrders, groups[0].Statements.Single().RawSql);
 			}
 		}
@@ -128,25 +126,6 @@ namespace HibernatingRhinos.Profiler.Tests
 			{
 				var group = bridge.Reports.QueriesByAlert.GetReportSnapshot().Single(x => x.Alert.Equals(AlertInformation.OrmError));
 				Assert.Equal("Could not load the cart", group.Statements.Single().RawSql);
-			}
-		}
-
-		[Fact]
-		public void Overall_usage_adds_up_both_sessions()
-		{
-			using (var bridge = Capture())
-			{
-				var usage = bridge.Reports.OverallUsage.GetReportSnapshot();
-				Assert.Equal(2, usage.CountOfSessions);
-				Assert.Equal(2, usage.AverageStatementsPerSession);
-				Assert.Equal(1, usage.AverageEntitiesLoadedPerSession);
-				Assert.Equal(1, usage.NumberOfEntitiesTypes);
-				Assert.Equal(2, usage.AggregatedEntities["Order"].Total);
-				Assert.Equal(1, usage.AggregatedEntities["Order"].Average);
-				Assert.Equal(3, usage.AverageQueryRowCount);
-				Assert.Equal(1, usage.AggregatedAlerts.Single(x => x.Alert.Equals(AlertInformation.OrmError)).Count);
-				Assert.Equal(usage.AggregatedAlerts.Sum(x => x.Count), usage.NumberOfAlerts);
-				Assert.Equal(new[] { 1, 1, 0 }, new[] { usage.NumberOfTransactions, usage.NumberOfTransactionCommits, usage.NumberOfTransactionRollbacks });
 			}
 		}
 
