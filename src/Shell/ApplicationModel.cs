@@ -272,11 +272,6 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 			ClearWithStarred();
 		}
 
-		public void ClearAllButSelected()
-		{
-			ClearExcept(Navigator.Sessions.Sessions.Where(x => x.IsSelected || x.IsStarred).Select(x => x.Id).ToArray());
-		}
-
 		public void ClearWithStarred()
 		{
 			backend.Clear();

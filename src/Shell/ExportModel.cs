@@ -129,7 +129,8 @@ namespace HibernatingRhinos.Profiler.Client.Shell
             private readonly SessionListModel sessions;
             private static readonly ILog logger = LogManager.GetLog(typeof(ExportToXml));
 
-            public static XNamespace Namespace => ReportBase.Namespace;
+            public static XNamespace Namespace =>
+                "http://reports.hibernatingrhinos.example/" + Profile.CurrentProfile + ".Profiler/2020/05";
 
             public ExportToXml(
                 Stream fileStream, IEnumerable<IReport> reports, SessionListModel sessions)
