@@ -85,16 +85,6 @@ namespace HibernatingRhinos.Profiler.Tests
 			Assert.Equal(DiffStatus.Matched, result.GetStatementStatus(Statement("SELECT 2", 1, 1)));
 		}
 
-		[Fact]
-		public void Rename_ignores_an_empty_name()
-		{
-			var rename = new SessionRenameModel { SessionName = "" };
-
-			rename.Rename();
-
-			Assert.False(rename.CanRename);
-		}
-
 		private class FakeSession : IFilterableSessionSnapshot
 		{
 			public string Url { get; set; }

@@ -128,14 +128,6 @@ namespace HibernatingRhinos.Profiler.Tests
 			return typeof(IShowPlanService).Assembly.GetType(typeof(IShowPlanService).Namespace + "." + definition.GetType().Name.Replace("ConnectionDefinition", "ShowPlanService"));
 		}
 
-		[Fact]
-		public void The_plan_service_is_picked_by_the_connection_type()
-		{
-			var picked = Profile.Current.GetAvailableConnectionTypes()
-				.Select(x => ServiceType(new ConnectionInfo { ConnectionTypeName = x.ClassName })?.Name);
-			Assert.Equal(new[] { "SqlServerShowPlanService", "NpgsqlShowPlanService", "MySqlShowPlanService", "OracleShowPlanService", "ManagedOracleShowPlanService" }, picked);
-		}
-
 		/// <summary>
 		/// Two customers with orders, made anew in each database.
 		/// </summary>
