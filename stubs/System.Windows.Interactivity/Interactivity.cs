@@ -64,6 +64,10 @@ namespace System.Windows.Interactivity
 	{
 	}
 
+	public class BehaviorCollection : AttachableCollection<Behavior>
+	{
+	}
+
 	public abstract class TriggerAction : Animatable, IAttachedObject
 	{
 		public DependencyObject AssociatedObject { get; private set; }
@@ -257,19 +261,35 @@ namespace System.Windows.Interactivity
 		private static readonly DependencyProperty TriggersProperty =
 			DependencyProperty.RegisterAttached("Triggers", typeof(TriggerCollection), typeof(Interaction));
 
-		/// <summary>
-		/// The triggers attached to the object; the collection is made on first use.
-		/// </summary>
+		// Registered under another name than the XAML property, so that the XAML reader adds to the
+		// collection GetBehaviors makes instead of reading the property's value directly.
+		private static readonly DependencyProperty BehaviorsProperty =
+			DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
+
 		public static TriggerCollection GetTriggers(DependencyObject obj)
 		{
-			var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
-			if (triggers == null)
+			return GetCollection<TriggerCollection, TriggerBase>(obj, TriggersProperty);
+		}
+
+		public static BehaviorCollection GetBehaviors(DependencyObject obj)
+		{
+			return GetCollection<BehaviorCollection, Behavior>(obj, BehaviorsProperty);
+		}
+
+		/// <summary>
+		/// The collection attached to the object under the property; it is made on first use.
+		/// </summary>
+		private static T GetCollection<T, TItem>(DependencyObject obj, DependencyProperty property)
+			where T : AttachableCollection<TItem>, new() where TItem : DependencyObject, IAttachedObject
+		{
+			var collection = (T)obj.GetValue(property);
+			if (collection == null)
 			{
-				triggers = new TriggerCollection();
-				triggers.AttachAll(obj);
-				obj.SetValue(TriggersProperty, triggers);
+				collection = new T();
+				collection.AttachAll(obj);
+				obj.SetValue(property, collection);
 			}
-			return triggers;
+			return collection;
 		}
 	}
 
