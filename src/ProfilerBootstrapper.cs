@@ -216,6 +216,9 @@ namespace HibernatingRhinos.Profiler.Client
 			shell.Activate();
 
 			var window = new MainWindow();
+			// The tracking window, made while the shell resolved, was the first and so the main one.
+			Application.MainWindow = window;
+			Application.ShutdownMode = ShutdownMode.OnMainWindowClose;
 			ViewModelBinder.Bind(shell, window, null);
 			window.Show();
 
