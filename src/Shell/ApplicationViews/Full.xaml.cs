@@ -17,5 +17,15 @@ namespace HibernatingRhinos.Profiler.Client.Shell.ApplicationViews
 			var navigatorView = Navigator.Content as NavigatorView;
 			NavigationManager.Initialize(this, navigatorView.Items);
 		}
+
+		private void Minimise(object sender, RoutedEventArgs e)
+		{
+			Window.GetWindow(this).WindowState = WindowState.Minimized;
+		}
+
+		private void CloseWindow(object sender, RoutedEventArgs e)
+		{
+			Window.GetWindow(this).Close();
+		}
 	}
 }
