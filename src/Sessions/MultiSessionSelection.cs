@@ -14,6 +14,7 @@ using HibernatingRhinos.Profiler.Client.Tracking;
 
 namespace HibernatingRhinos.Profiler.Client.Sessions
 {
+	[View(typeof(SessionView))]
 	public class MultiSessionSelection : SessionItemBase, IDiffableSelection
 	{
 		private readonly SessionModel[] sessions;
