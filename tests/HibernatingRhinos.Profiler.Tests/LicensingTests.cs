@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using HibernatingRhinos.Profiler.BackEnd.Profiles;
 using HibernatingRhinos.Profiler.Client.Licensing;
 using HibernatingRhinos.Profiler.Client.Services;
 using Xunit;
@@ -13,21 +11,16 @@ namespace HibernatingRhinos.Profiler.Tests
 		[Fact]
 		public void Command_line_mode_refuses_a_licence_file()
 		{
-			var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-			var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+			LicensingDescription.CustomLicensePath = Path.GetTempFileName();
 			try
 			{
-				Directory.CreateDirectory(Path.Combine(folder, Profile.CurrentProfileDisplayName));
-				LicensingDescription.CustomLicensePath = Path.Combine(folder, "license.xml");
 				File.WriteAllText(LicensingDescription.CustomLicensePath, "<license />");
 				Assert.False(new LicenseInformationModel().ConfirmLicense(false));
 			}
 			finally
 			{
+				File.Delete(LicensingDescription.CustomLicensePath);
 				LicensingDescription.CustomLicensePath = null;
-				Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-				Directory.Delete(folder, true);
 			}
 		}
 	}
