@@ -13,7 +13,7 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 			set { SetValue(ValueProperty, value); }
 		}
 
-		public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(bool), typeof(SelectedOnFocusBehavior), new PropertyMetadata(null));
+		public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(bool), typeof(SelectedOnFocusBehavior), new PropertyMetadata(false));
 
 		protected override void OnAttached()
 		{
