@@ -277,7 +277,8 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
             pane.Loaded += (s, e) =>
             {
                 
-                GetOrCreateRow(row).Insert(column, pane);
+                var panes = GetOrCreateRow(row);
+                panes.Insert(Math.Min(column, panes.Count), pane);
                 if (key != Key.None)
                     SpecialPanes[key] = pane;
             };
