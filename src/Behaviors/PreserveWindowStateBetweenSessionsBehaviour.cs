@@ -37,6 +37,9 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 
 		void HandleWindowStyleChanged(string oldWindowStyle, string newWindowStyle)
 		{
+			// A style set before the behaviour is attached is applied by OnAttached.
+			if (AssociatedObject == null)
+				return;
 			// Saving must come first, so the current geometry is stored under the old style before
 			// the new style's geometry overwrites it.
 			SaveWindowSettings(oldWindowStyle);
