@@ -45,7 +45,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
 
         public void EnsureItemSelected()
         {
-            if (grid.SelectedItem == null)
+            if (grid.SelectedItem == null && grid.ItemsSource != null)
             {
                 var itemsSource = grid.ItemsSource.OfType<object>().ToList();
                 if (itemsSource.Count > 0)
