@@ -2,7 +2,7 @@
  * SQL viewer and editor built on an AvalonEdit TextEditor, with a Text dependency property kept in
  * step with the editor and a Copy menu item. The static constructor loads the highlighting
  * definition once from an embedded SQL.xshd resource, and every instance shares it. Text flows
- * into the editor through TextChanged; after IsReadOnly is set to false, edits flow back by
+ * into the editor through TextChanged; while IsReadOnly is false, edits flow back by
  * copying the editor's text into Text. Copy puts the selection, or the whole text when nothing is
  * selected, on the clipboard through SafeClipboard.
  */
@@ -38,18 +38,22 @@ namespace HibernatingRhinos.Profiler.Client.Controls
             if ((bool)e.NewValue)
             {
                 control._textBox.IsReadOnly = true;
+                control._textBox.TextChanged -= control.WriteTextBack;
                 return;
             }
+            control._textBox.IsReadOnly = false;
             // Every edit writes the editor's text back to Text. TextChanged then finds the editor
             // already holding that string and returns, which ends the round trip.
-            control._textBox.TextChanged += (sender, args) =>
-                                                {
-                                                    var editor = sender as TextEditor;
-                                                    if (editor != null)
-                                                    {
-                                                        control.Text = editor.Text;
-                                                    }
-                                                };
+            control._textBox.TextChanged += control.WriteTextBack;
+        }
+
+        private void WriteTextBack(object sender, System.EventArgs args)
+        {
+            var editor = sender as TextEditor;
+            if (editor != null)
+            {
+                Text = editor.Text;
+            }
         }
 
         static SyntaxHighlighter()
