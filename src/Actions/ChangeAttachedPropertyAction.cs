@@ -39,6 +39,7 @@ namespace HibernatingRhinos.Profiler.Client.Actions
             }
 
             BindingOperations.ClearBinding(Target, Property);
+            Target.SetValue(Property, Value);
         }
     }
 }
