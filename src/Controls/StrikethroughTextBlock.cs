@@ -55,6 +55,7 @@ namespace HibernatingRhinos.Profiler.Client.Controls
             // Row definitions are dropped before the new text is laid out; for null text none are
             // added back.
             block.RowDefinitions.Clear();
+            block.Children.Clear();
             if (e.NewValue == null)
                 return;
 
