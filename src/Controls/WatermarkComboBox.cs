@@ -1,9 +1,10 @@
 /*
  * Combo box with a three-state watermark driven by visual states: Watermarked when empty and
  * unfocused, SemiUnwatermarked when empty and focused, and Unwatermarked once an item is selected.
- * Every state change comes from a handler wired in the constructor. Loaded sets Watermarked, the
- * focus events pick a state only while SelectedItem is null, and a selection switches to
- * Unwatermarked. The template supplies the three states and a ContentControl part named Watermark.
+ * Every state change comes from a handler wired in the constructor. Loaded sets Watermarked (or
+ * Unwatermarked when an item is selected), the focus events pick a state only while SelectedItem
+ * is null, and a selection switches to Unwatermarked. The template supplies the three states and
+ * a ContentControl part named Watermark.
  */
 using System;
 using System.Windows;
@@ -77,7 +78,7 @@ namespace HibernatingRhinos.Profiler.Client.Controls
         /// </summary>
         private void InitializeDefaults(object sender, RoutedEventArgs e)
         {
-            VisualStateHelper.GoToState(this, true, "Watermarked");
+            VisualStateHelper.GoToState(this, true, SelectedItem == null ? "Watermarked" : "Unwatermarked");
         }
 
         public object WatermarkText
