@@ -90,6 +90,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure.AutoUpdate
 
 					OldVersion.ShowOldVersionWarning(buildNumber);
 					Info.ApplyNewBuildInfo = string.Format(UpgradeToBuildText, buildNumber);
+					return;
 				}
 
 				Info.ApplyNewBuildInfo = string.Format("Apply build #{0}", buildNumber);
