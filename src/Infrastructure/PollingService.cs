@@ -29,6 +29,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
         {
             
             Timer.Tick -= handler;
+            runOnStart.Remove(handler);
         }
 
         public static void Start()
