@@ -40,6 +40,13 @@ namespace HibernatingRhinos.Profiler.Client.CaliburnInfrastructure
 			ListenForValidity(item);
 		}
 
+		protected override void SetItem(int index, IValidatableProperty item)
+		{
+			StopListeningForValidity(this[index]);
+			base.SetItem(index, item);
+			ListenForValidity(item);
+		}
+
 		protected override void RemoveItem(int index)
 		{
 			StopListeningForValidity(this[index]);
