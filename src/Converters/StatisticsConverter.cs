@@ -28,14 +28,14 @@ namespace HibernatingRhinos.Profiler.Client.Converters
         {
             var format = "G" + significantDigits;
             if (span.TotalMilliseconds < 1000)
-                return span.TotalMilliseconds.ToString(format) + " ms";
+                return double.Parse(span.TotalMilliseconds.ToString(format)).ToString() + " ms";
             if (span.TotalSeconds < 60)
-                return span.TotalSeconds.ToString(format) + " sec";
+                return double.Parse(span.TotalSeconds.ToString(format)).ToString() + " sec";
             if (span.TotalMinutes < 60)
-                return span.TotalMinutes.ToString(format) + " min";
+                return double.Parse(span.TotalMinutes.ToString(format)).ToString() + " min";
             if (span.TotalHours < 24)
-                return span.TotalHours.ToString(format) + " hours";
-            return span.TotalDays.ToString(format) + " days";
+                return double.Parse(span.TotalHours.ToString(format)).ToString() + " hours";
+            return double.Parse(span.TotalDays.ToString(format)).ToString() + " days";
         }
     }
 }
