@@ -20,7 +20,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
             if (value == null)
                 return false;
 
-            return Regex.IsMatch(value, @"[A-Z0-9._%+-]+@[A-Z0-9.-]+\.[A-Z]{2,4}", RegexOptions.IgnoreCase);
+            return Regex.IsMatch(value, @"^[A-Z0-9._%+-]+@[A-Z0-9.-]+\.[A-Z]{2,}$", RegexOptions.IgnoreCase);
         }
 
         public static string EmailFail(string fieldName)
