@@ -57,7 +57,8 @@ namespace HibernatingRhinos.Profiler.Client.CaliburnInfrastructure
             {
                 // Set before the equality check, so entering the same value again still counts as
                 // an edit.
-                isDirty = true;
+                if (isDirty == false)
+                    MarkAsDirty();
                 if (Equals(value, this.value))
                 {
                     return;
