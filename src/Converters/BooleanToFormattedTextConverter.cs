@@ -17,7 +17,7 @@ namespace HibernatingRhinos.Profiler.Client.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Equals(value, parameter);
+            return Equals(value, ((string)parameter).Split('|')[1]);
         }
     }
 }
