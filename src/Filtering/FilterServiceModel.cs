@@ -189,7 +189,7 @@ namespace HibernatingRhinos.Profiler.Client.Filtering
                 foreach (XmlNode data in xmlDocument.SelectSingleNode(".//DataList").SelectNodes("Data"))
                 {
                     var objInfo = new Tuple<Type, String>
-                        (Type.GetType(data.SelectSingleNode("Type").InnerText),
+                        (AvailableFilterTypes.FirstOrDefault(x => x.FullName == data.SelectSingleNode("Type").InnerText),
                         data.SelectSingleNode("Xml").InnerText);
                     filterInfo.Add(objInfo);
                 }
