@@ -19,7 +19,11 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 		{
 			InitializeComponent();
 
-			DataContextChanged += (s, e) => { Model.StepsChanged += SetupStepsView; };
+			DataContextChanged += (s, e) =>
+			{
+				if (e.OldValue is QueryPlanModel old) old.StepsChanged -= SetupStepsView;
+				if (Model != null) Model.StepsChanged += SetupStepsView;
+			};
 			gridContainer.SizeChanged += (a, c) => { SetupStepsView(); };
 			rootContainer.ScrollChanged += ScrollViewerChanged;
 		}
