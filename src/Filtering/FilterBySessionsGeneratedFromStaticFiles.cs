@@ -29,7 +29,7 @@ namespace HibernatingRhinos.Profiler.Client.Filtering
 			if (snapshot.Url == null)
 				return true;
 
-			var extension = Path.GetExtension(snapshot.Url);
+			var extension = Path.GetExtension(snapshot.Url.Split('?', '#')[0]);
 			return StaticFileExtensions.Contains(extension, StringComparer.InvariantCultureIgnoreCase) == false;
 		}
 	}

@@ -60,7 +60,7 @@ namespace HibernatingRhinos.Profiler.Client.Filtering
 				{
 					st.Append(item.ColorName.ToLowerInvariant()).Append(", ");
 				}
-				st.Remove(st.Length - 2, 1);
+				if (activeStars.Any()) st.Remove(st.Length - 2, 2);
 
 				return st.ToString();
 			}

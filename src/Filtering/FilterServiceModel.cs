@@ -163,7 +163,7 @@ namespace HibernatingRhinos.Profiler.Client.Filtering
                 filterDataList.AppendChild(filterData);
             }
             xmlDocument.Save(sfd.FileName);
-            trackingService.Track("Filtering", "LoadFilters", sfd.FileName);
+            trackingService.Track("Filtering", "SaveFilters", sfd.FileName);
         }
 
         public void LoadFilters()

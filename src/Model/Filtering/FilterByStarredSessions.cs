@@ -53,7 +53,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Filtering
 					{
 						toolTip.Append(item.ColorName.ToLowerInvariant()).Append(", ");
 					}
-					toolTip.Remove(toolTip.Length - 2, 1);
+					if (starCollection.Any()) toolTip.Remove(toolTip.Length - 2, 2);
 				}
 				return toolTip.ToString();
 			}
