@@ -10,12 +10,14 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer.Operator
             HandleWarning(step, element);
             HandleElements(step, element, service);
             step.MergeWithChild(0);
+            var newLine = step.Name.IndexOf(Environment.NewLine);
+            var predicate = newLine < 0 ? "" : step.Name.Substring(newLine);
             if (step.AllProperties["PhysicalOp"] == step.AllProperties["LogicalOp"])
             {
-                step.Name = step.AllProperties["PhysicalOp"];
+                step.Name = step.AllProperties["PhysicalOp"] + predicate;
                 return;
             }
-            step.Name = step.AllProperties["PhysicalOp"] + Environment.NewLine + "(" + step.AllProperties["LogicalOp"] + ")";
+            step.Name = step.AllProperties["PhysicalOp"] + Environment.NewLine + "(" + step.AllProperties["LogicalOp"] + ")" + predicate;
         }
     }
 }
