@@ -56,6 +56,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 				catch(Exception e)
 				{
 					GotError(string.Format("Could not load connection type: {0}. {1}",connectionInfo.ConnectionTypeName, e));
+					return;
 				}
 
 				if (connectionType == null)
@@ -141,9 +142,9 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 							command.CommandText = Statement.FormattedSql;
 							reader = command.ExecuteReader();
 						}
-						catch (Exception )
+						catch (Exception formattedError)
 						{
-							Logger.Info("Failed to execute formatted query: " + Statement.FormattedSql, e);
+							Logger.Info("Failed to execute formatted query: " + Statement.FormattedSql, formattedError);
 							GotError("Error when executing statement", e);
 							return;
 						}
