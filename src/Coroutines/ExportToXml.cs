@@ -39,6 +39,7 @@ namespace HibernatingRhinos.Profiler.Client.Coroutines
                 ((IPoller)report).TimerTicked(this, EventArgs.Empty);
                 document.Add(report.ExportReport());
             }
+            Exception error = null;
             try
             {
                 using (fileStream)
@@ -50,8 +51,9 @@ namespace HibernatingRhinos.Profiler.Client.Coroutines
             catch (Exception exception)
             {
                 logger.Error(exception);
+                error = exception;
             }
-            Completed(this, new ResultCompletionEventArgs());
+            Completed(this, new ResultCompletionEventArgs { Error = error });
         }
 
         public event EventHandler<ResultCompletionEventArgs> Completed;

@@ -159,7 +159,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 catch(Exception e)
                 {
                     logger.Error(e);
-
+                    throw;
                 }
             }
         }
@@ -206,6 +206,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 catch(Exception e)
                 {
                     logger.Error(e);
+                    throw;
                 }
             }
         }
