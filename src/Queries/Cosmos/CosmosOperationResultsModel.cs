@@ -39,6 +39,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.Cosmos
                 return await GetQueryResults();
             }
 
+            Response = null;
             try
             {
                 var executor = new RequestOperationExecutor(Operation);
