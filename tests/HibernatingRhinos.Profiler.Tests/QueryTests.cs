@@ -113,6 +113,19 @@ namespace HibernatingRhinos.Profiler.Tests
 			}
 		}
 
+		[Fact]
+		public void A_MariaDB_plan_has_a_select_without_tables_each_step_of_a_union_and_the_ref_of_a_join()
+		{
+			using (var connection = Open(Connection("MariaDB")))
+			{
+				Assert.Equal("SIMPLE ", new MySqlShowPlanService("SELECT 1", connection).GetPlan().Children.Single().Name);
+				var union = new MySqlShowPlanService("SELECT id FROM customers UNION SELECT id FROM orders", connection).GetPlan();
+				Assert.Equal(3, union.Children.Single().Children.Count());
+				var join = new MySqlShowPlanService("SELECT c.name, o.total FROM customers c STRAIGHT_JOIN orders o FORCE INDEX (customer_id) ON o.customer_id = c.id", connection).GetPlan();
+				Assert.Equal("profiler_tests.c.id", join.Children.Single().VisibleProperties["Ref"]);
+			}
+		}
+
 		private static IEnumerable<QueryPlanStep> Steps(QueryPlanStep step)
 		{
 			return new[] { step }.Concat(step.Children.SelectMany(Steps));

@@ -36,12 +36,12 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
                             {
                                 {"Id", reader["id"].ToString()},
                                 {"SelectType", (string) reader["select_type"]},
-                                {"Table", (string) reader["table"]},
-                                {"Type", (string) reader["Type"]},
+                                {"Table", reader["table"] == DBNull.Value ? null : (string) reader["table"]},
+                                {"Type", reader["Type"] == DBNull.Value ? null : (string) reader["Type"]},
                                 {"PossibleKeys", reader["possible_keys"] == DBNull.Value ? null : (string)reader["possible_keys"]},
                                 {"Key", reader["key"] == DBNull.Value ? null : (string)reader["key"]},
                                 {"Ref", reader["ref"] == DBNull.Value ? null : (string) reader["ref"]},
-                                {"Extra", (string) reader["extra"]},
+                                {"Extra", reader["extra"] == DBNull.Value ? null : (string) reader["extra"]},
                             },
                         };
                         step.Name = step.AllProperties["SelectType"] + " " + step.AllProperties["Table"];
@@ -80,14 +80,13 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
             {
                 rootStep.Add(traversalRejects[0]);
             }
-            else if (traversalRejects.Count == 2)
+            else if (traversalRejects.Count > 1)
             {
                 var mergeStep = new QueryPlanStep()
                 {
                     Name = "ROOT JOIN",
                 };
-                mergeStep.Add(traversalRejects[0]);
-                mergeStep.Add(traversalRejects[1]);
+                traversalRejects.ForEach(mergeStep.Add);
                 rootStep.Add(mergeStep);
             }
             return rootStep;
@@ -96,7 +95,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
         private string GetValue(QueryPlanStep cur, QueryPlanStep prev)
         {
             string value;
-            if (prev.AllProperties.TryGetValue("Ref", out value)) return value;
+            if (prev.AllProperties.TryGetValue("Ref", out value) && value != null) return value;
             if (cur.AllProperties.TryGetValue("Ref", out value)) return value;
             return null;
         }
