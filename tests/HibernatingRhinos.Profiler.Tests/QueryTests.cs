@@ -113,6 +113,20 @@ namespace HibernatingRhinos.Profiler.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(" ORDER BY c.name")]
+		[InlineData(" ORDER BY c.name, lower(c.name)")]
+		public void A_PostgreSQL_sort_key_is_a_property_of_the_sort_step(string orderBy)
+		{
+			using (var connection = Open(Connection("PostgreSQL")))
+			{
+				var sort = new NpgsqlShowPlanService(Join + orderBy, connection).GetPlan().Children.Single();
+
+				Assert.Equal("Sort", sort.Name);
+				Assert.StartsWith("c.name", sort.VisibleProperties["Sort Key"]);
+			}
+		}
+
 		[Fact]
 		public void A_MariaDB_plan_has_a_select_without_tables_each_step_of_a_union_and_the_ref_of_a_join()
 		{

@@ -46,6 +46,12 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
                     parent.Add(existing);
                     line = line.Substring(nestingLevel);
                 }
+                else if (existing.Name != null)
+                {
+                    parts = line.Trim().Split(new[] {": "}, 2, StringSplitOptions.None);
+                    existing.VisibleProperties[parts[0]] = parts.Length > 1 ? parts[1] : "";
+                    continue;
+                }
                 parts = line.Split(new[] {'('}, 2, StringSplitOptions.RemoveEmptyEntries);
                 existing.Name = parts[0].Trim();
                 if (parts.Length > 1)
