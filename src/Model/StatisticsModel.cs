@@ -87,6 +87,8 @@ namespace HibernatingRhinos.Profiler.Client.Model
                 return;
             if (statisticsSet.Length == 0)
 				return;
+			if (currentIndex >= statisticsSet.Length)
+				currentIndex = statisticsSet.Length - 1;
 			if (statisticsSet[currentIndex] == null)
 				return;
 			currentStatisticsSet = statisticsSet[currentIndex].Statistics;

@@ -95,6 +95,8 @@ namespace HibernatingRhinos.Profiler.Client.Statistics
                 return;
             if (AllStatistics.Length == 0)
                 return;
+            if (currentIndex >= AllStatistics.Length)
+                currentIndex = AllStatistics.Length - 1;
             if (AllStatistics[currentIndex] == null)
                 return;
             currentStatisticsSet = AllStatistics[currentIndex].Statistics;

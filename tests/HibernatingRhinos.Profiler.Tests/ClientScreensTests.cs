@@ -150,6 +150,9 @@ namespace HibernatingRhinos.Profiler.Tests
 				Assert.Equal(1, usage.AggregatedAlerts[AlertInformation.OrmError]);
 
 				var statistics = new StatisticsModel(bridge, null);
+				var empty = new StatisticsSnapshot { Name = "Earlier", Statistics = new Dictionary<string, object>() };
+				statistics.AllStatistics = new[] { empty, empty };
+				statistics.Next();
 				statistics.TimerTicked(this, EventArgs.Empty);
 				Assert.Equal("Factory", statistics.DisplayName);
 				Assert.Equal("3", statistics.SortedStatistics.Single().Value);
