@@ -7,6 +7,7 @@ using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Sessions;
 using HibernatingRhinos.Profiler.Client.Statements;
+using HibernatingRhinos.Profiler.Client.Statements.RawStatement;
 using HibernatingRhinos.Profiler.Client.Statistics;
 using Xunit;
 using MessageType = HibernatingRhinos.Profiler.Appender.Messages.MessageWrapper.Types.MessageType;
@@ -83,6 +84,14 @@ namespace HibernatingRhinos.Profiler.Tests
 			result.Add(first, null, DiffStatus.Removed);
 			Assert.Equal(DiffStatus.Removed, result.GetStatementStatus(first));
 			Assert.Equal(DiffStatus.Matched, result.GetStatementStatus(Statement("SELECT 2", 1, 1)));
+		}
+
+		[Fact]
+		public void The_sql_server_script_declares_a_decimal_that_holds_the_parameter_value()
+		{
+			var parameter = new DisplayParameter { Name = "@p0", Value = "15.25", Type = "Decimal" };
+			var script = new SqlServerRawStatement("SELECT @p0", new List<DisplayParameter> { parameter }).GetRawSQLWithParams();
+			Assert.StartsWith("declare @p0 decimal(4,2) set @p0 = 15.25", script);
 		}
 
 		private class FakeSession : IFilterableSessionSnapshot

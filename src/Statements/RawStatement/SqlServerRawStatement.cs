@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Data.SqlTypes;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -13,7 +15,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements.RawStatement
             StringBuilder declareParameters = new StringBuilder();
             foreach (DisplayParameter parameter in parameters)
             {
-                declareParameters.Append("declare " + parameter.Name + " " + GetSqlDbType(parameter.Type) + " set " +
+                declareParameters.Append("declare " + parameter.Name + " " + GetSqlDbType(parameter.Type, parameter.Value) + " set " +
                                          parameter.Name + " = " + parameter.Value + " \r\n");
             }
             _rawSQLStatementWithParams = string.Format("{0}\r\n{1}", declareParameters, rawSQL);
@@ -24,7 +26,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements.RawStatement
             return _rawSQLStatementWithParams;
         }
 
-        private string GetSqlDbType(string paramType)
+        private string GetSqlDbType(string paramType, string value)
         {
             if (paramType.StartsWith("AnsiStringFixedLength"))
             {
@@ -84,7 +86,9 @@ namespace HibernatingRhinos.Profiler.Client.Statements.RawStatement
             }
             if (paramType.StartsWith("Decimal"))
             {
-                return "decimal";
+                decimal number;
+                return decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out number)
+                    ? "decimal(" + new SqlDecimal(number).Precision + "," + new SqlDecimal(number).Scale + ")" : "decimal";
             }
             if (paramType.StartsWith("Single"))
             {
