@@ -342,11 +342,11 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				{
 					var changedStatement = statements[i];
 					if (changedStatementSession == null || changedStatementSession.InternalId != changedStatement.InternalSessionId)
-						changedStatementSession = SessionsHolder[changedStatement.InternalSessionId];
+						SessionsHolder.TryGetValue(changedStatement.InternalSessionId, out changedStatementSession);
 					if (changedStatementSession == null) continue;
 					changedStatementSession.StatementsById[changedStatement.InternalId] = changedStatement;
 					if (changedStatement.Position <= changedStatementSession.Statements.Count)
-						changedStatementSession.Statements.ToArray()[changedStatement.Position - 1] = changedStatement;
+						changedStatementSession.Statements = new Queue<Statement>(changedStatementSession.Statements.Select(x => x.Position == changedStatement.Position ? changedStatement : x));
 					else
 						changedStatementSession.Statements.Enqueue(changedStatement);
 
