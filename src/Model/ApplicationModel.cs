@@ -127,7 +127,7 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				{
 					while (RecentStatementSnapshots.Count > 400)
 					{
-						RecentStatementSnapshots.Remove(RecentStatementSnapshots.Keys.First());
+						RecentStatementSnapshots.Remove(RecentStatementSnapshots.OrderBy(x => x.Value.Position).First().Key);
 					}
 				}
 				var snapshot = statement.CreateSnapshot();

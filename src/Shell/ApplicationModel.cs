@@ -196,7 +196,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 			if (RecentStatementSnapshots.Count > MaxRecentStatements)
 			{
 				while (RecentStatementSnapshots.Count > 400)
-					RecentStatementSnapshots.Remove(RecentStatementSnapshots.Keys.First());
+					RecentStatementSnapshots.Remove(RecentStatementSnapshots.OrderBy(x => x.Value.Position).First().Key);
 			}
 			var snapshot = statement.CreateSnapshot();
 			snapshot.Position = ++recentStatementSnapshotsPosition;
