@@ -166,7 +166,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 			CurrentSort.IsUndefined = true;
 			CurrentSort.ColumnName = "";
-			unfilteredStatements = unsortedStatements;
+			unfilteredStatements = new ObservableCollection<QueryAggregation>(unsortedStatements);
 			unfilteredStatements.CollectionChanged += UnfilteredStatementsOnCollectionChanged;
 		}
 
