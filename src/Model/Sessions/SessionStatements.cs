@@ -152,7 +152,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sessions
         {
             CurrentSort.IsUndefined = true;
             CurrentSort.ColumnName = "";
-            filteredView = unsortedfilteredView;
+            BuildFilteredView();
             StatementsChanged(Statements);
         }
     }
