@@ -84,7 +84,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 			foreach (var statement in snapshot.Statements)
 			{
-				var existing = Statements.Where(item => item.RawSql == statement.RawSql).FirstOrDefault();
+				var existing = unfilteredStatements.Where(item => item.RawSql == statement.RawSql).FirstOrDefault();
 				if (existing == null)
 				{
 					existing = QueryAggregation.CreateFrom(statement);

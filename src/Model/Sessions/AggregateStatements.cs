@@ -79,7 +79,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sessions
 		{
 			foreach (var statementSnapshot in snapshots)
 			{
-				var statementModel = Statements.Where(model => model.Id == statementSnapshot.StatementId).FirstOrDefault();
+				var statementModel = unfilteredStatements.Where(model => model.Id == statementSnapshot.StatementId).FirstOrDefault();
 				if (statementModel == null)
 				{
 					unfilteredStatements.Add(new StatementModel(statementSnapshot) { ApplicationModel = applicationModel, CanJumpToSession = false});
