@@ -50,7 +50,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 var sb = new StringBuilder();
                 foreach (var instance in registeredInstances)
                 {
-                    sb.Append(instance);
+                    sb.AppendLine(instance.Id.ToString());
                 }
                 return sb.ToString();
             }

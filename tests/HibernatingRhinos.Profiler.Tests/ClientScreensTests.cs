@@ -6,6 +6,7 @@ using HibernatingRhinos.Profiler.BackEnd;
 using HibernatingRhinos.Profiler.BackEnd.Bridge;
 using HibernatingRhinos.Profiler.Client.Filtering;
 using HibernatingRhinos.Profiler.Client.Sessions;
+using HibernatingRhinos.Profiler.Client.Shell;
 using HibernatingRhinos.Profiler.Client.Statements;
 using HibernatingRhinos.Profiler.Client.Statements.RawStatement;
 using HibernatingRhinos.Profiler.Client.Statistics;
@@ -92,6 +93,15 @@ namespace HibernatingRhinos.Profiler.Tests
 			var parameter = new DisplayParameter { Name = "@p0", Value = "15.25", Type = "Decimal" };
 			var script = new SqlServerRawStatement("SELECT @p0", new List<DisplayParameter> { parameter }).GetRawSQLWithParams();
 			Assert.StartsWith("declare @p0 decimal(4,2) set @p0 = 15.25", script);
+		}
+
+		[Fact]
+		public void An_attached_application_details_list_its_instances()
+		{
+			var application = new AttachedApplication(null, "Shop");
+			var instance = Guid.NewGuid();
+			application.RegisterNewInstance(instance);
+			Assert.Contains(instance.ToString(), application.Details);
 		}
 
 		private class FakeSession : IFilterableSessionSnapshot

@@ -38,7 +38,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.AttachedApplications
 				var sb = new StringBuilder();
 				foreach (var attachedApplicationInstance in registeredInstances)
 				{
-					sb.Append(attachedApplicationInstance);
+					sb.AppendLine(attachedApplicationInstance.Id.ToString());
 				}
 
 				return sb.ToString();
