@@ -393,7 +393,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 				for (var i = 0; i < Math.Max(firstSections.Count, secondSections.Count); i++)
 				{
 					if (i < secondSections.Count &&
-						newUrl.Length + secondSections[i].Length <= maxLength)
+						newUrl.Length + 1 + secondSections[i].Length <= maxLength)
 					{
 						newUrl.Append("/");
 						newUrl.Append(secondSections[i]);
@@ -401,9 +401,11 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 						secondParts.Insert(0, secondSections[i]);
 						secondParts.Insert(0, "/");
 					}
+					else
+						secondSections = secondSections.Take(i).ToList();
 
 					if (i < firstSections.Count &&
-						newUrl.Length + firstSections[i].Length <= maxLength)
+						newUrl.Length + 1 + firstSections[i].Length <= maxLength)
 					{
 						newUrl.Append("/");
 						newUrl.Append(firstSections[i]);
@@ -411,6 +413,8 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 						firstParts.Append(firstSections[i]);
 						firstParts.Append("/");
 					}
+					else
+						firstSections = firstSections.Take(i).ToList();
 				}
 
 				ShortUrl = firstParts.Append("...").Append(secondParts).ToString();
