@@ -52,7 +52,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 
 			if (Alerts != null && Alerts.Count == 1)
 			{
-				DisplayName = Alerts.Count + " ALERTS";
+				DisplayName = Alerts.Count + " ALERT";
                 return;
 			}
 			DisplayName = "NO ALERTS";
