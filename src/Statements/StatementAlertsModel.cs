@@ -40,6 +40,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 	        {
 	            Alerts.Clear();
 	        }
+	        AlertsStatusCheck();
 	    }
 
 		private void AlertsStatusCheck()

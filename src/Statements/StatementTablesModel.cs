@@ -54,7 +54,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
         {
             if (Tables != null)
                 Tables.Clear();
-
+            TablesStatusCheck();
         }
     }
 }
