@@ -19,13 +19,13 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sorting
          int count1 = 0;
          foreach (StatementAlert alert in firstAlerts)
          {
-            count1 = (int)alert.Severity;
+            count1 += (int)alert.Severity;
          }
 
          int count2 = 0;
          foreach (StatementAlert alert in secondAlerts)
          {
-            count2 = (int)alert.Severity;
+            count2 += (int)alert.Severity;
          }
 
          return count1 - count2;
