@@ -67,7 +67,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 
 				if (currentStatement == null)
 				{
-					currentStatement = unfilteredStatements.FirstOrDefault();
+					currentStatement = Statements.FirstOrDefault();
 					if (currentStatement != null)
 						currentStatement.IsSelected = true;
 				}
