@@ -130,6 +130,8 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sessions
       aggregatedAlerts = snapshot.AggregatedAlerts;
 
       unsortedAlerts = snapshot.AggregatedAlerts;
+      if (CurrentSort.IsUndefined == false)
+        aggregatedAlerts = sorter.Sort(aggregatedAlerts.ToList(), CurrentSort).ToDictionary(x => x.Key, x => x.Value);
     }
 
     protected override void OnActivate()
