@@ -50,6 +50,7 @@ namespace HibernatingRhinos.Profiler.Client.Model
                     Where(x => !x.WasClosed || filterService.FilterClosedSession(x)));
             foreach (SessionModel sessionModel in Items)
             {
+                sessionModel.Closed -= SessionClosed;
                 if (sessionModel.WasClosed == false)
                     sessionModel.Closed += SessionClosed;
             }
