@@ -43,7 +43,7 @@ namespace HibernatingRhinos.Profiler.Client.Cosmos
         {
             get
             {
-                return snapshot.OperationType == Appender.CosmosDB.Integration.CosmosOperationType.Query && ((StatementSnapshot)snapshot).IsSelectStatement;
+                return snapshot.OperationType == Appender.CosmosDB.Integration.CosmosOperationType.Query && snapshot.IsSelectStatement;
             }
         }
 
