@@ -85,8 +85,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
                     {
                         while (reader.Read())
                         {
-                            var data = reader.GetString(0);
-                            stringBuilder.AppendLine(data);
+                            stringBuilder.AppendLine(reader.GetString(0));
                         }
                     }
                     t.Rollback();

@@ -89,8 +89,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
         private IDataReader GetExecuteReader(IDbCommand oracleCommand)
         {
             oracleCommand.CommandText = "SELECT  * FROM   plan_table ORDER BY id";
-            var oracleDataReader = oracleCommand.ExecuteReader();
-            return oracleDataReader;
+            return oracleCommand.ExecuteReader();
         }
     }
 }

@@ -66,8 +66,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
                 }
 
                 t.Rollback();
-                var plans = XDocument.Parse(stringBuilder.ToString());
-                return plans;
+                return XDocument.Parse(stringBuilder.ToString());
             }
         }
 

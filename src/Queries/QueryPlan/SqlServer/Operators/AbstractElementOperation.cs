@@ -25,8 +25,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer.Operator
         {
             foreach (var element in relOp.Elements())
             {
-                var childStep = service.Generate(element);
-                step.Add(childStep);
+                step.Add(service.Generate(element));
             }
         }
 
