@@ -232,8 +232,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 				return Type.GetType(connectionInfo.ConnectionTypeName);
 
 			var assembly = Assembly.LoadFrom(connectionInfo.FullPathToAssembly);
-			var type = assembly.GetType(connectionInfo.ConnectionTypeName);
-			return type;
+			return assembly.GetType(connectionInfo.ConnectionTypeName);
 		}
 	}
 }
