@@ -10,8 +10,8 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan.SqlServer.Operator
             HandleWarning(step, element);
             HandleElements(step, element, service);
             step.MergeWithChild(0);
-            var newLine = step.Name.IndexOf(Environment.NewLine);
-            var predicate = newLine < 0 ? "" : step.Name.Substring(newLine);
+            var newLineIndex = step.Name.IndexOf(Environment.NewLine);
+            var predicate = newLineIndex < 0 ? "" : step.Name.Substring(newLineIndex);
             if (step.AllProperties["PhysicalOp"] == step.AllProperties["LogicalOp"])
             {
                 step.Name = step.AllProperties["PhysicalOp"] + predicate;
