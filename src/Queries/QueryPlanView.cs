@@ -150,15 +150,15 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 			var halfVisibleAreaHeight = VisibleArea.ActualHeight / 2;
 
 			// Must be relative to mini-map border
-			var get_left_within_minimap = clickPosition.X - halfVisibleAreaWidth;
-			var get_top_within_minimap = clickPosition.Y - halfVisibleAreaHeight;
+			var leftWithinMiniMap = clickPosition.X - halfVisibleAreaWidth;
+			var topWithinMiniMap = clickPosition.Y - halfVisibleAreaHeight;
 
 			// The position within the mini map, as a proportion of its dimensions, maps onto the same proportion of the content
-			var get_hoffset_to_target = rootContainer.ExtentWidth * (get_left_within_minimap / MiniMap.ActualWidth);
-			var get_voffset_to_target = rootContainer.ExtentHeight * (get_top_within_minimap / MiniMap.ActualHeight);
+			var horizontalOffsetToTarget = rootContainer.ExtentWidth * (leftWithinMiniMap / MiniMap.ActualWidth);
+			var verticalOffsetToTarget = rootContainer.ExtentHeight * (topWithinMiniMap / MiniMap.ActualHeight);
 
-			rootContainer.ScrollToHorizontalOffset(get_hoffset_to_target);
-			rootContainer.ScrollToVerticalOffset(get_voffset_to_target);
+			rootContainer.ScrollToHorizontalOffset(horizontalOffsetToTarget);
+			rootContainer.ScrollToVerticalOffset(verticalOffsetToTarget);
 
 			e.Handled = true;
 		}
@@ -202,9 +202,9 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 				var halfVisibleAreaWidth = VisibleArea.ActualWidth / 2;
 
 				// Must be relative to mini-map border
-				var get_left_within_minimap = itemCenter.X - halfVisibleAreaWidth;
-				var get_hoffset_to_target = rootContainer.ExtentWidth * (get_left_within_minimap / MiniMap.ActualWidth);
-				rootContainer.ScrollToHorizontalOffset(get_hoffset_to_target);
+				var leftWithinMiniMap = itemCenter.X - halfVisibleAreaWidth;
+				var horizontalOffsetToTarget = rootContainer.ExtentWidth * (leftWithinMiniMap / MiniMap.ActualWidth);
+				rootContainer.ScrollToHorizontalOffset(horizontalOffsetToTarget);
 			}
 
 			// Do not let center of visible area cross top
@@ -213,9 +213,9 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 				Canvas.SetTop(VisibleArea, itemCenter.Y);
 
 				var halfVisibleAreaHeight = VisibleArea.ActualHeight / 2;
-				var get_top_within_minimap = (itemCenter.Y - halfVisibleAreaHeight);
-				var get_voffset_to_target = rootContainer.ExtentHeight * (get_top_within_minimap / MiniMap.ActualHeight);
-				rootContainer.ScrollToVerticalOffset(get_voffset_to_target);
+				var topWithinMiniMap = (itemCenter.Y - halfVisibleAreaHeight);
+				var verticalOffsetToTarget = rootContainer.ExtentHeight * (topWithinMiniMap / MiniMap.ActualHeight);
+				rootContainer.ScrollToVerticalOffset(verticalOffsetToTarget);
 			}
 		}
 
@@ -285,10 +285,10 @@ namespace HibernatingRhinos.Profiler.Client.Queries
 		{
 			var button = step.Step;
 
-			var TopLeft = button.TransformToVisual(root).Transform(new Point(0, 0));
-			var x = TopLeft.X + button.ActualWidth;
+			var topLeft = button.TransformToVisual(root).Transform(new Point(0, 0));
+			var x = topLeft.X + button.ActualWidth;
 			// Let segments pass the adjacent child connectors at a y-offset proportional to N. of children passed
-			var y = TopLeft.Y + button.ActualHeight / 2 - OffsetToAllowForChildren(step);
+			var y = topLeft.Y + button.ActualHeight / 2 - OffsetToAllowForChildren(step);
 
 			return new Point(x, y);
 		}
