@@ -55,9 +55,9 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
 
                         if (oracleDataReader["parent_id"] != DBNull.Value)
                         {
-                            var parentid = Convert.ToInt32((decimal)oracleDataReader["parent_id"]);
+                            var parentId = Convert.ToInt32((decimal)oracleDataReader["parent_id"]);
                             var parentStep = default(QueryPlanStep);
-                            if (planSteps.TryGetValue(parentid, out parentStep))
+                            if (planSteps.TryGetValue(parentId, out parentStep))
                             {
                                 parentStep.Add(step);
                             }
