@@ -19,7 +19,7 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
         {
             var rootStep = new QueryPlanStep();
             Dictionary<string, QueryPlanStep> idToStep = new Dictionary<string, QueryPlanStep>();
-            var traversalRejects = new List<QueryPlanStep>();
+            var topLevelSteps = new List<QueryPlanStep>();
                         
             using (var transaction = connection.BeginTransaction())
             using (var command = connection.CreateCommand())
@@ -63,30 +63,30 @@ namespace HibernatingRhinos.Profiler.Client.Queries.QueryPlan
                             joinStep.Add(parentStep);
                             joinStep.Add(step);
                             idToStep[id] = joinStep;
-                            traversalRejects.Remove(parentStep);
-                            traversalRejects.Add(joinStep);
+                            topLevelSteps.Remove(parentStep);
+                            topLevelSteps.Add(joinStep);
                         }
                         else
                         {
                             idToStep[id] = step;
-                            traversalRejects.Add(step);
+                            topLevelSteps.Add(step);
                         }
                     }
                 }
                 transaction.Rollback();
             }
 
-            if (traversalRejects.Count == 1)
+            if (topLevelSteps.Count == 1)
             {
-                rootStep.Add(traversalRejects[0]);
+                rootStep.Add(topLevelSteps[0]);
             }
-            else if (traversalRejects.Count > 1)
+            else if (topLevelSteps.Count > 1)
             {
                 var mergeStep = new QueryPlanStep()
                 {
                     Name = "ROOT JOIN",
                 };
-                traversalRejects.ForEach(mergeStep.Add);
+                topLevelSteps.ForEach(mergeStep.Add);
                 rootStep.Add(mergeStep);
             }
             return rootStep;
