@@ -24,8 +24,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
 
 		    foreach (var sessionId in sessionIds)
 		    {
-		        var snapshot = getSnapshot(sessionId);
-		        Update(snapshot);
+		        Update(getSnapshot(sessionId));
 		    }
 		    
 		
@@ -39,8 +38,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
 	    {
 	        foreach (var sessionId in sessionIds)
 	        {
-	            T snapshot = getSnapshot(sessionId);
-                Update(snapshot);
+	            Update(getSnapshot(sessionId));
 	        }
             if (State == PollingState.NotFinalized)
                 State = PollingState.Finalized;
