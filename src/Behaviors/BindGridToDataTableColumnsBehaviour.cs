@@ -28,7 +28,7 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 		/// </summary>
 		static void HandlePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			((BindGridToDataTableColumnsBehaviour)(object)d).UpdateColumns();
+			((BindGridToDataTableColumnsBehaviour)d).UpdateColumns();
 		}
 
 		void UpdateColumns()

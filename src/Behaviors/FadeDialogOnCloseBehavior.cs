@@ -42,7 +42,7 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 
 		static void WindowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var behavior = (FadeDialogOnCloseBehavior)(object)d;
+			var behavior = (FadeDialogOnCloseBehavior)d;
 			// The handler moves from the old window to the new one, so a replaced window never
 			// keeps fading through this behaviour.
 			behavior.DettachFromWindow((Window)e.OldValue);

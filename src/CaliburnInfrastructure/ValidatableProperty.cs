@@ -124,7 +124,7 @@ namespace HibernatingRhinos.Profiler.Client.CaliburnInfrastructure
         {
             // The property name is ignored because every error belongs to Value. No errors are
             // reported while the property is clean.
-            return isDirty == false ? new string[0] : (IEnumerable)errorMessages;
+            return isDirty == false ? new string[0] : errorMessages;
         }
         private void ValidateValue()
         {

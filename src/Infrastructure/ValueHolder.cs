@@ -7,7 +7,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
     {
         public object Value
         {
-            get { return (object) GetValue(ValueProperty); }
+            get { return GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 
