@@ -45,7 +45,7 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 			var behavior = (FadeDialogOnCloseBehavior)d;
 			// The handler moves from the old window to the new one, so a replaced window never
 			// keeps fading through this behaviour.
-			behavior.DettachFromWindow((Window)e.OldValue);
+			behavior.DetachFromWindow((Window)e.OldValue);
 			behavior.AttachToWindow((Window)e.NewValue);
 		}
 
@@ -55,7 +55,7 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 				window.Closing += HandleClosing;
 		}
 
-		void DettachFromWindow(Window window)
+		void DetachFromWindow(Window window)
 		{
 			if (window != null)
 				window.Closing -= HandleClosing;
