@@ -154,9 +154,9 @@ namespace HibernatingRhinos.Profiler.Client.CaliburnInfrastructure
                 .ToList();
             // ErrorsChanged is raised only when the message list differs from the previous one, so
             // the same failure repeated does not notify again.
-            var isEqual = !errorMessages.SequenceEqual(errorMessagesFromLastValidation);
+            var errorMessagesChanged = !errorMessages.SequenceEqual(errorMessagesFromLastValidation);
             errorMessages = errorMessagesFromLastValidation;
-            if (isEqual)
+            if (errorMessagesChanged)
             {
                 OnErrorsChanged();
             }
