@@ -257,15 +257,15 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
                 return;
             var parts = ((string) e.NewValue).Split(new[] {',', ' ', ';', ':'},
                                                     StringSplitOptions.RemoveEmptyEntries);
-            var column = int.Parse(parts[0]);
-            var row = int.Parse(parts[1]);
+            var row = int.Parse(parts[0]);
+            var column = int.Parse(parts[1]);
             var specialKey = string.Empty;
             if (parts.Length == 3)
             {
                 specialKey = parts[2];
             }
 
-            ConfigurePane(pane, column, row, specialKey);
+            ConfigurePane(pane, row, column, specialKey);
         }
 
         private static void ConfigurePane(INavigationProxy pane, int row, int column, string specialKey)
