@@ -19,7 +19,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
         private int progress;
         private string message;
         private string details;
-        private CancellationTokenSource cancellationToken;
+        private CancellationTokenSource cancellationTokenSource;
 
         public CancellableWaitBoxModel(
             Action<Action<TaskStatus>> onUpdateMessage,
@@ -62,12 +62,12 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
         public CancellableWaitBoxModel(
             Task task,
             Action<Action<TaskStatus>> onUpdateMessage,
-            CancellationTokenSource token)
+            CancellationTokenSource cancellationTokenSource)
         {
             DisplayName = "Working...";
 
             this.onUpdateMessage = onUpdateMessage;
-            this.cancellationToken = token;
+            this.cancellationTokenSource = cancellationTokenSource;
             task.ContinueWith(r => TryClose());
             Timer = new DispatcherTimer
             {
@@ -90,7 +90,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
         public void Cancel()
         {
             cancel?.Invoke();
-            cancellationToken?.Cancel();
+            cancellationTokenSource?.Cancel();
             TryClose();
         }
 
