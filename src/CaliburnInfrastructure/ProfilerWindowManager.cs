@@ -87,14 +87,14 @@ namespace HibernatingRhinos.Profiler.Client.CaliburnInfrastructure
 
 		public override bool? ShowDialog(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null)
 		{
-			bool? showDialog = default;
+			bool? dialogResult = default;
 			// The result is read after OnUIThread returns, so this relies on the delegate having
 			// finished by then.
 			Execute.OnUIThread(() =>
 			                   {
-				                   showDialog = base.ShowDialog(rootModel, context, settings);
+				                   dialogResult = base.ShowDialog(rootModel, context, settings);
 			                   });
-			return showDialog;
+			return dialogResult;
 		}
 	}
 }

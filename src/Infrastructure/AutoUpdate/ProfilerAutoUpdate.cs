@@ -56,10 +56,10 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure.AutoUpdate
 			// CurrentVersion produced in the parse handler.
 			AutoUpdater.InstalledVersion = new Version(versionInfo.FileMajorPart, versionInfo.FileMinorPart, versionInfo.FileBuildPart);
 
-			var d = new DirectoryInfo(Environment.CurrentDirectory);
+			var workingDirectory = new DirectoryInfo(Environment.CurrentDirectory);
 			// A working directory with no parent leaves InstallationPath at the library's value.
-			if (d.Parent != null)
-				AutoUpdater.InstallationPath = d.Parent.FullName;
+			if (workingDirectory.Parent != null)
+				AutoUpdater.InstallationPath = workingDirectory.Parent.FullName;
 
 			return this;
 		}
