@@ -20,70 +20,70 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
             return xmlDuration;
         }
 
-        public static XElement ToXml(this IStatementModel y)
+        public static XElement ToXml(this IStatementModel statement)
         {
-            if (y is CosmosOperationModel operation)
+            if (statement is CosmosOperationModel operation)
             {
                 return new XElement(ReportBase.Namespace + "operation",
-                    y.Duration.Value.ToXml("duration"),
+                    statement.Duration.Value.ToXml("duration"),
                     new XElement(ReportBase.Namespace + "operation-type", operation.OperationType),
                     new XElement(ReportBase.Namespace + "resource-type", operation.ResourceType),
                     new XElement(ReportBase.Namespace + "container-name", operation.CollectionName),
                     ((int?) operation.CountOfRows.FirstOrDefault()).ToXml("items-count"),
                     operation.RequestCharge.ToXml("request-charge"),
-                    new XElement(ReportBase.Namespace + "formatted-operation-info", y.Text),
-                    new XElement(ReportBase.Namespace + "short-operation-info", y.ShortText),
-                    new XElement(ReportBase.Namespace + "alerts", y.Alerts.Select(z => z.ToXml()))
+                    new XElement(ReportBase.Namespace + "formatted-operation-info", statement.Text),
+                    new XElement(ReportBase.Namespace + "short-operation-info", statement.ShortText),
+                    new XElement(ReportBase.Namespace + "alerts", statement.Alerts.Select(alert => alert.ToXml()))
                 );
             }
 
             var xmlSql = new XElement(ReportBase.Namespace + "query",
-                new XAttribute("is-cached", y.IsCached),
-                new XAttribute("is-ddl", y.IsDDL),
-                y.Duration.ToXml(),
-                new XElement(ReportBase.Namespace + "formatted-sql", y.Text),
-                new XElement(ReportBase.Namespace + "short-sql", y.ShortText),
-                new XElement(ReportBase.Namespace + "alerts", y.Alerts.Select(z => z.ToXml()))
+                new XAttribute("is-cached", statement.IsCached),
+                new XAttribute("is-ddl", statement.IsDDL),
+                statement.Duration.ToXml(),
+                new XElement(ReportBase.Namespace + "formatted-sql", statement.Text),
+                new XElement(ReportBase.Namespace + "short-sql", statement.ShortText),
+                new XElement(ReportBase.Namespace + "alerts", statement.Alerts.Select(alert => alert.ToXml()))
             );
-            if (y.CountOfRows.Length > 0)
+            if (statement.CountOfRows.Length > 0)
             {
                 xmlSql.Add(
                     new XElement(ReportBase.Namespace + "row-counts",
-                        y.CountOfRows.Select(i => new XElement(ReportBase.Namespace + "row-count", i))));
+                        statement.CountOfRows.Select(i => new XElement(ReportBase.Namespace + "row-count", i))));
             }
 
             return xmlSql;
         }
 
 
-        public static XElement ToXml(this double? y, string element)
+        public static XElement ToXml(this double? value, string element)
         {
             var xmlElement = new XElement(ReportBase.Namespace + element);
-            if (y.HasValue)
+            if (value.HasValue)
             {
-                xmlElement.Add(y.ToString());
+                xmlElement.Add(value.ToString());
             }
 
             return xmlElement;
         }
 
-        public static XElement ToXml(this int? y, string element)
+        public static XElement ToXml(this int? value, string element)
         {
             var xmlElement = new XElement(ReportBase.Namespace + element);
-            if (y.HasValue)
+            if (value.HasValue)
             {
-                xmlElement.Add(y.ToString());
+                xmlElement.Add(value.ToString());
             }
 
             return xmlElement;
         }
 
-        public static XElement ToXml(this StatementAlert z)
+        public static XElement ToXml(this StatementAlert alert)
         {
             return new XElement(ReportBase.Namespace + "alert",
-                new XAttribute("title", z.Title),
-                new XAttribute("severity", z.Severity),
-                new XAttribute("help-topic", z.HelpTopic));
+                new XAttribute("title", alert.Title),
+                new XAttribute("severity", alert.Severity),
+                new XAttribute("help-topic", alert.HelpTopic));
         }
     }
 }
