@@ -40,12 +40,11 @@ namespace HibernatingRhinos.Profiler.Client.Behaviors
 			AssociatedObject.Columns.Clear();
 			for (int i = 0; i < DataTable.Columns.Count; i++)
 			{
-				var dataGridTextColumn = new DataGridTextColumn
+				AssociatedObject.Columns.Add(new DataGridTextColumn
 				{
 					Header = DataTable.Columns[i].ColumnName,
 					Binding = new Binding($"ItemArray[{i}]")
-				};
-				AssociatedObject.Columns.Add(dataGridTextColumn);
+				});
 			}
 		}
 

@@ -81,8 +81,7 @@ namespace HibernatingRhinos.Profiler.Client.CaliburnInfrastructure
 		
 		public bool? ShowFileDialog(Microsoft.Win32.FileDialog dialog)
 		{
-			var owner = InferOwnerOf(null);
-			return dialog.ShowDialog(owner);
+			return dialog.ShowDialog(InferOwnerOf(null));
 		}
 
 		public override bool? ShowDialog(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null)

@@ -144,13 +144,12 @@ namespace HibernatingRhinos.Profiler.Client.Controls
             };
             // X2 follows the TextBlock's ActualWidth in one direction, so text measured at 120
             // pixels gives a line from 0 to 120, and the line resizes with the text.
-            var binding = new Binding
+            BindingOperations.SetBinding(line, Line.X2Property, new Binding
             {
                 Source = actualBlock,
                 Path = new PropertyPath("ActualWidth"),
                 Mode = BindingMode.Default
-            };
-            BindingOperations.SetBinding(line, Line.X2Property, binding);
+            });
             SetRow(line, row);
             block.Children.Add(line);
         }

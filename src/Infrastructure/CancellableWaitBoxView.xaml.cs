@@ -14,8 +14,7 @@ namespace HibernatingRhinos.Profiler.Client.Infrastructure
 
 			Loaded += (sender, args) =>
 			          {
-				          var rhinoChargingStoryboard = (Resources["RhinoCharging"] as System.Windows.Media.Animation.Storyboard);
-				          rhinoChargingStoryboard.Begin();
+				          (Resources["RhinoCharging"] as System.Windows.Media.Animation.Storyboard).Begin();
 			          };
 		}
 	}
