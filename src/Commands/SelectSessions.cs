@@ -26,9 +26,9 @@ namespace HibernatingRhinos.Profiler.Client.Commands
 			SetSelectedSessions(model, selectedSessions.ToArray());
 		}
 
-		public int GetStatementIndex(SessionPresenter model, ISessionPresenterItem statementModel)
+		public int GetStatementIndex(SessionPresenter model, ISessionPresenterItem session)
 		{
-			return model.Items.IndexOf(statementModel);
+			return model.Items.IndexOf(session);
 		}
 
 		public void SetSelectedSessions(SessionPresenter model, ISessionPresenterItem[] selection)
