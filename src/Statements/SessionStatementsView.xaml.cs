@@ -27,9 +27,9 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 
             if (!Profile.Current.Supports(SupportedFeatures.CosmosDBRequestCharge))
             {
-                var durationColumn = StatementsGrid.Columns.FirstOrDefault(x => x.Header != null && x.Header.Equals("Request Charge"));
-                if (durationColumn != null)
-                    StatementsGrid.Columns.Remove(durationColumn);
+                var requestChargeColumn = StatementsGrid.Columns.FirstOrDefault(x => x.Header != null && x.Header.Equals("Request Charge"));
+                if (requestChargeColumn != null)
+                    StatementsGrid.Columns.Remove(requestChargeColumn);
             }
         }
     }
