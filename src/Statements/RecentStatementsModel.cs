@@ -100,12 +100,12 @@ namespace HibernatingRhinos.Profiler.Client.Statements
             {
                 var summary = new Dictionary<StatementAlert, int>();
                
-                foreach (var statement in SessionStatements.Statements.SelectMany(x => x.Alerts))
+                foreach (var alert in SessionStatements.Statements.SelectMany(x => x.Alerts))
                 {
                     int count;
-                    if (summary.TryGetValue(statement, out count) == false)
+                    if (summary.TryGetValue(alert, out count) == false)
                         count = 0;
-                    summary[statement] = count + 1;
+                    summary[alert] = count + 1;
                 }
                 return summary;
             }
