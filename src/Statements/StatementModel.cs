@@ -334,12 +334,12 @@ namespace HibernatingRhinos.Profiler.Client.Statements
         public void CopyParametersToClipboard()
         {
             if (Parameters == null || !Parameters.Any()) return;
-            var sb = string.Empty;
+            var text = string.Empty;
             foreach (var parameter in Parameters)
-                sb += parameter.Name + ": " + parameter.Value + Environment.NewLine;
+                text += parameter.Name + ": " + parameter.Value + Environment.NewLine;
             
-            sb = sb.Remove(sb.LastIndexOf(Environment.NewLine));
-            SafeClipboard.SetText(sb);
+            text = text.Remove(text.LastIndexOf(Environment.NewLine));
+            SafeClipboard.SetText(text);
         }
 
 		public string ShortUrl
