@@ -267,18 +267,18 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 		{
 			if(items == null)
 				return;
-			var sessionItem = items.OfType<ISessionItem>().OrderBy(GetStatementIndex);
+			var sessionItems = items.OfType<ISessionItem>().OrderBy(GetStatementIndex);
 
 			foreach (var item in Items.OfType<SessionModel>())
 			{
 				item.IsSelected = false;
 			}
-			SetSelectedSessions(sessionItem.ToArray());
+			SetSelectedSessions(sessionItems.ToArray());
 		}
 
-		public int GetStatementIndex(ISessionItem statementModel)
+		public int GetStatementIndex(ISessionItem sessionItem)
 		{
-			return Items.IndexOf(statementModel);
+			return Items.IndexOf(sessionItem);
 		}
 
 		public void SetSelectedSessions(ISessionItem[] selection)
