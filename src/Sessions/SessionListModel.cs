@@ -326,8 +326,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 			var diffableSelection = ActiveItem as IDiffableSelection;
 			if (diffableSelection == null)
 				return;
-			var generator = new SessionDiffGenerator(diffableSelection.First, diffableSelection.Second);
-			var result = generator.Generate();
+			var result = new SessionDiffGenerator(diffableSelection.First, diffableSelection.Second).Generate();
 			trackingService.Track("Sessions", "Diff");
 			windowManager.ShowDialog(new SessionDiffModel(result,
 								  diffableSelection.First.DisplayName,
