@@ -214,8 +214,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
                 currentEtag == -1)
             {
                 etag = currentEtag;
-                var statements = sessionModel.GetStatements();
-                Update(statements);
+                Update(sessionModel.GetStatements());
             }
             if (State == PollingState.NotFinalized)
             {
@@ -225,8 +224,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
 
         public override void ForceUpdate()
         {
-            var statements = sessionModel.GetStatements();
-            Update(statements);
+            Update(sessionModel.GetStatements());
             if (State == PollingState.NotFinalized)
             {
                 State = PollingState.Finalized;
@@ -358,9 +356,8 @@ namespace HibernatingRhinos.Profiler.Client.Statements
                 return;
 
             skipSelectionChange = true;
-            var orderedEnumerable = items.OfType<IStatementModel>()
-                .OrderBy(GetStatementIndex);
-            SetSelectedStatements(orderedEnumerable.ToArray());
+            SetSelectedStatements(items.OfType<IStatementModel>()
+                .OrderBy(GetStatementIndex).ToArray());
             skipSelectionChange = false;
         }
 
