@@ -390,7 +390,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
                     {
                         if (selection.Length > 1)
                         {
-                            StatementSnapshot first = Profile.Current is CosmosDBProfile 
+                            StatementSnapshot aggregateSnapshot = Profile.Current is CosmosDBProfile 
                                 ? (StatementSnapshot)new CosmosRequestOperationSnapshot()
                                 {
                                     FormattedSql = selection.Aggregate(x => x.Text),
@@ -422,7 +422,7 @@ namespace HibernatingRhinos.Profiler.Client.Statements
                                     Tables = new string[0],
                                     CountOfRows = selection.Aggregate(x => x.CountOfRows),
                                 };
-                            var statementModel = ProfilerModelsFactory.CreateStatementModel(first);
+                            var statementModel = ProfilerModelsFactory.CreateStatementModel(aggregateSnapshot);
 
 
                             statementModel.CanJumpToSession = false;
