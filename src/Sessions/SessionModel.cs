@@ -243,9 +243,8 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 		{
 			get
 			{
-				var cosmos = Session as IHasRequestCharge;
 				// Only sessions that carry a request charge give a value; all others give null.
-				return cosmos?.RequestCharge;
+				return (Session as IHasRequestCharge)?.RequestCharge;
 			}
 		}
 
@@ -301,10 +300,9 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 				SetStarColor(Session.StarColor);
 			}
 
-			var statistics = updatedSession.CreateSessionStatistics();
 			// UpdateFrom also writes the statistics name over DisplayName and sets the warning,
 			// suggestion and major flags on this model.
-			Statistics.UpdateFrom(statistics, this);
+			Statistics.UpdateFrom(updatedSession.CreateSessionStatistics(), this);
 
 
 			// Polling is changed only for closed sessions; open sessions keep polling as before.
