@@ -71,7 +71,7 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
 			get { return selectedStatement; }
 			set
 			{
-				if (value != null == false || value.CanSelect == false)
+				if (value == null || value.CanSelect == false)
 					return;
 
 				if (selectedStatement != null)
