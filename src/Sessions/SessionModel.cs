@@ -218,19 +218,19 @@ namespace HibernatingRhinos.Profiler.Client.Sessions
             // statements with alerts [A, B] and [A] give {A: 2, B: 1}.
             get
             {
-                var d = new Dictionary<StatementAlert, int>();
+                var counts = new Dictionary<StatementAlert, int>();
                 foreach (var alert in SessionStatements.Statements.SelectMany(x => x.Alerts))
                 {
                     int count;
-                    if (d.TryGetValue(alert, out count) == false)
+                    if (counts.TryGetValue(alert, out count) == false)
                     {
                         count = 0;
                     }
 
-                    d[alert] = count + 1;
+                    counts[alert] = count + 1;
                 }
 
-                return d;
+                return counts;
             }
 		}
 
