@@ -164,8 +164,7 @@ namespace HibernatingRhinos.Profiler.BackEnd
 				status((e is AggregateException ? e.InnerException : e).Message, true);
 				return Guid.Empty;
 			}
-			var link = new Link(client.Close);
-			var id = AddLink(link);
+			var id = AddLink(new Link(client.Close));
 			status("", false);
 			StartThread("Connection to " + endpoint, () =>
 			{
