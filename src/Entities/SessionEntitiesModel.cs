@@ -102,8 +102,7 @@ namespace HibernatingRhinos.Profiler.Client.Entities
 
 		public void Update()
 		{
-			var entityModels = GatherEntityModel();
-			EntityModels.AddRange(entityModels);
+			EntityModels.AddRange(GatherEntityModel());
 			updated = true;
 			NotifyOfPropertyChange(() => DoesNotHaveEntities);
 			if (NotifyOnUpdate != null) NotifyOnUpdate();
