@@ -44,8 +44,7 @@ namespace HibernatingRhinos.Profiler.Client.Coroutines
             {
                 using (fileStream)
                 {
-                    var xDocument = new XDocument(document);
-                    xDocument.Save(fileStream);
+                    new XDocument(document).Save(fileStream);
                 }
             }
             catch (Exception exception)
