@@ -73,13 +73,13 @@ namespace HibernatingRhinos.Profiler.Client.Startup
 					if (!string.IsNullOrEmpty(inputFile))
 					{
 						StartupParser.WriteLineToConsole("Started to read: " + inputFile);
-						var anyMessagesThatTimeRelatedToTimeOperations = bridge.StartLoadFromFile(inputFile);
+						var token = bridge.StartLoadFromFile(inputFile);
 						while (true)
 						{
 							// Polls every 150 ms, rewriting one console line with the
 							// loaded-message count; if loading fails the error is printed and the
 							// export below still runs.
-							var loadFileStatus = bridge.GetLoadFileStatus(anyMessagesThatTimeRelatedToTimeOperations);
+							var loadFileStatus = bridge.GetLoadFileStatus(token);
 							if (loadFileStatus.Complete == false)
 							{
 								StartupParser.WriteToConsole(string.Format("\rProgress: {0}", loadFileStatus.NumberOfLoadedMessages));
