@@ -24,7 +24,7 @@ namespace HibernatingRhinos.Profiler.Client.Startup
 			IoC.GetInstance = GetInstance;
 		}
 
-		private object GetInstance(Type type, string arg2)
+		private object GetInstance(Type type, string key)
 		{
 			return container.Resolve(type);
 		}
