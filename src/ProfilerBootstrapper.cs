@@ -102,9 +102,9 @@ namespace HibernatingRhinos.Profiler.Client
 						viewTypeName += ("." + context);
 					}
 
-					var viewType = (from assmebly in AssemblySource.Instance
-									from type in assmebly.GetExportedTypes()
-									from a in new[] { new { assembly = assmebly, type } }
+					var viewType = (from assembly in AssemblySource.Instance
+									from type in assembly.GetExportedTypes()
+									from a in new[] { new { assembly, type } }
 									where
 										a.type.FullName == viewTypeName
 									select a.type
@@ -148,9 +148,9 @@ namespace HibernatingRhinos.Profiler.Client
 
 		private static object FindComponentByTypeName(ApplicationContainer container, string typeName)
 		{
-			var types = from assmebly in AssemblySource.Instance
-					   from type in assmebly.GetExportedTypes()
-					   from a in new[] { new { assembly = assmebly, type } }
+			var types = from assembly in AssemblySource.Instance
+					   from type in assembly.GetExportedTypes()
+					   from a in new[] { new { assembly, type } }
 					   where
 						   a.type.Name == typeName
 					   select a.type;
