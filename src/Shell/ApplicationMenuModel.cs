@@ -65,7 +65,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 var theReport = report;
 
                 var menuItem = new MenuItem();
-                menuItem.Header = ((IHaveDisplayName)theReport).DisplayName;
+                menuItem.Header = theReport.DisplayName;
                 menuItem.Click += (a, c) =>
                 {
                     navigatorModel.ActivateItem(navigatorModel.Reports);

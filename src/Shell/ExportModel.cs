@@ -69,7 +69,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 var jsonReports = new StringBuilder();
                 foreach(var report in reports)
                 {
-                    ((IPoller)report).TimerTicked(this, EventArgs.Empty);
+                    report.TimerTicked(this, EventArgs.Empty);
                     var json = report.ExportReportToJsonString();
                     jsonReports.Append("var ").Append(report.JsonReportName).Append(" = ")
                         .Append(json)
@@ -147,7 +147,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 root.Add(sessions.Export());
                 foreach(var report in reports)
                 {
-                    ((IPoller)report).TimerTicked(this, EventArgs.Empty);
+                    report.TimerTicked(this, EventArgs.Empty);
                     root.Add(report.ExportReportToXml());
                 }
 
@@ -187,7 +187,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 var analysis = new JObject();
                 foreach(var report in reports)
                 {
-                    ((IPoller)report).TimerTicked(this, EventArgs.Empty);
+                    report.TimerTicked(this, EventArgs.Empty);
                     analysis.Add(report.JsonReportName, report.ExportReportToJson());
                 }
 
