@@ -66,7 +66,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 
                 var menuItem = new MenuItem();
                 menuItem.Header = theReport.DisplayName;
-                menuItem.Click += (a, c) =>
+                menuItem.Click += (sender, args) =>
                 {
                     navigatorModel.ActivateItem(navigatorModel.Reports);
                     navigatorModel.Reports.ActivateItem(theReport);
@@ -123,7 +123,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
                 char[] trailingCharsToStrip = { '!', '.', '?' };
                 var alertTitleParts = translatedAlertTitle.Split(trailingCharsToStrip);
                 menuItem.Header = alertTitleParts[0];
-                menuItem.Click += (a, c) => OpenHelpTopic(theAlert.HelpTopic);
+                menuItem.Click += (sender, args) => OpenHelpTopic(theAlert.HelpTopic);
                 guidanceMenuItems.Add(menuItem);
             }
         }
