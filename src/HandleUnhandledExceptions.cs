@@ -82,8 +82,7 @@ namespace HibernatingRhinos.Profiler.Client
 					UserPreferencesHolder.Save();
 				}
 
-				var errorReporter = new ErrorReporter();
-				var reportID = errorReporter.ReportError(UserPreferencesHolder.UserSettings, exceptionObject.ToString());
+				var reportID = new ErrorReporter().ReportError(UserPreferencesHolder.UserSettings, exceptionObject.ToString());
 
 				MessageBox.Show("Successfully reported unhandled exception: " + reportID);
 				Environment.Exit(1);

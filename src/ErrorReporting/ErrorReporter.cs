@@ -32,8 +32,7 @@ namespace HibernatingRhinos.Profiler.Client.ErrorReporting
 
 		public string ReportError(UserPreferences userPreferences, string errorMessage)
 		{
-			var currentAssembly = typeof(ErrorReporter).Assembly.Location;
-			var localFileVersionInfo = FileVersionInfo.GetVersionInfo(currentAssembly);
+			var localFileVersionInfo = FileVersionInfo.GetVersionInfo(typeof(ErrorReporter).Assembly.Location);
 
 			var data = new Dictionary<string, string>
 						{

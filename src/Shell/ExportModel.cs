@@ -153,8 +153,7 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 
                 try
                 {
-                    var document = new XDocument(root);
-                    document.Save(fileStream);
+                    new XDocument(root).Save(fileStream);
                 }
                 catch(Exception e)
                 {
