@@ -68,10 +68,10 @@ namespace HibernatingRhinos.Profiler.Client.Shell
 
         public void UnregisterInstance(Guid instanceIdentifier)
         {
-            var newInstance = new AttachedApplicationInstance { Id = instanceIdentifier };
-            if (registeredInstances.Contains(newInstance) == false)
+            var instance = new AttachedApplicationInstance { Id = instanceIdentifier };
+            if (registeredInstances.Contains(instance) == false)
                 return;
-            registeredInstances.Remove(newInstance);
+            registeredInstances.Remove(instance);
 
             if(registeredInstances.Count == 0)
             {
