@@ -8,11 +8,8 @@ namespace HibernatingRhinos.Profiler.Client.Shell
     {
         public static void Exit()
         {
-            
-            {
-                PollingService.Stop();
-                System.Windows.Application.Current.Shutdown();
-            }
+            PollingService.Stop();
+            System.Windows.Application.Current.Shutdown();
         }
     }
 }
