@@ -20,22 +20,22 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 {
     public class ExpensiveRequestsModel : ReportBase<ExpensiveRequestsSnapshot>, INavigateItems
     {
-        private readonly FilterServiceModel filterservice;
-        private EventHandler filterserviceOnFiltersChanged;
+        private readonly FilterServiceModel filterService;
+        private EventHandler filterServiceOnFiltersChanged;
         private ExpensiveRequests requestsByDuration;
         private ExpensiveRequests requestsByRequestCharge;
 
         public ExpensiveRequestsModel(Func<ExpensiveRequestsSnapshot> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
             : base(trackingService, getSnapshot)
         {
-            filterservice = filterService;
+            this.filterService = filterService;
             DisplayName = "Expensive Operations";
             requestsByDuration = new ExpensiveRequests("Duration", filterService, trackingService);
             requestsByRequestCharge = new ExpensiveRequests("Request Charge", filterService, trackingService);
             ExpensiveRequests = new ObservableCollection<ExpensiveRequests> { requestsByDuration, requestsByRequestCharge };
             ExpensiveRequestsCollection = new CollectionViewSource { Source = ExpensiveRequests };
-            filterserviceOnFiltersChanged = OnFiltersChanged;
-            filterService.FiltersChanged += filterserviceOnFiltersChanged;
+            filterServiceOnFiltersChanged = OnFiltersChanged;
+            filterService.FiltersChanged += filterServiceOnFiltersChanged;
             ApplyFilters();
         }
 
@@ -67,14 +67,14 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
         private void ApplyFilters()
         {
             ExpensiveRequestsCollection.View.Filter = null;
-            if (filterservice.Filters.Count == 0)
+            if (filterService.Filters.Count == 0)
                 return;
             ExpensiveRequestsCollection.View.Filter = FilterStatements;
         }
 
         private bool FilterStatements(object statement)
         {
-            return filterservice.FilterReportItem(statement);
+            return filterService.FilterReportItem(statement);
         }
 
         private void OnFiltersChanged(object sender, EventArgs args)
