@@ -24,13 +24,13 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
         {
             foreach (var snapshot in snapshots)
             {
-                var methodRequest = Items.Where(shot => shot.ConsistencyLevel == snapshot.ConsistencyLevel).FirstOrDefault();
-                if (methodRequest == null)
+                var consistencyLevelRequest = Items.Where(shot => shot.ConsistencyLevel == snapshot.ConsistencyLevel).FirstOrDefault();
+                if (consistencyLevelRequest == null)
                 {
                     yield return ConsistencyLevelRequest.CreateFrom(snapshot, filterService, trackingService);
                     continue;
                 }
-                methodRequest.UpdateFrom(snapshot);
+                consistencyLevelRequest.UpdateFrom(snapshot);
             }
         }
 
