@@ -56,9 +56,9 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 				int value;
 				if (indexes.TryGetValue(queryAgg, out value))
 					return value;
-				var tmp = queryCount++;
-				indexes[queryAgg] = tmp;
-				return tmp;
+				var id = queryCount++;
+				indexes[queryAgg] = id;
+				return id;
 			};
 			return new XElement(Namespace + "operations-by-method",
 				Items.Select(x => new XElement(Namespace + "method",
@@ -82,9 +82,9 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 				int value;
 				if (indexes.TryGetValue(queryAgg, out value))
 					return value;
-				var tmp = queryCount++;
-				indexes[queryAgg] = tmp;
-				return tmp;
+				var id = queryCount++;
+				indexes[queryAgg] = id;
+				return id;
 			};
 			return new JArray(Items.Select(x => new JObject(
 				new JProperty("fullName", x.FullName),
