@@ -112,14 +112,14 @@ namespace HibernatingRhinos.Profiler.Client.Statistics
         {
             SortedStatistics.Clear();
             statisticLookup.Clear();
-            foreach (var key in currentStatisticsSet.OrderBy(x => x.Key))
+            foreach (var item in currentStatisticsSet.OrderBy(x => x.Key))
             {
-                var stat = new StatisticEntry(KeyToWordUsingCache(key.Key))
+                var stat = new StatisticEntry(KeyToWordUsingCache(item.Key))
                 {
-                    Value = key.Value
+                    Value = item.Value
                 };
                 SortedStatistics.Add(stat);
-                statisticLookup.Add(key.Key, stat);
+                statisticLookup.Add(item.Key, stat);
             }
         }
 
