@@ -13,7 +13,7 @@ namespace HibernatingRhinos.Profiler.Client.Statistics
 {
     using Tracking;
 
-    public class StatisticsModel : global::HibernatingRhinos.Profiler.Client.Infrastructure.PollingScreen
+    public class StatisticsModel : PollingScreen
     {
         private readonly SessionListModel sessionList;
         private readonly Dictionary<string, string> keysToWordsCache = new Dictionary<string, string>();
