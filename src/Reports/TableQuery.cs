@@ -25,8 +25,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 			};
 			foreach (var statement in snapshot.Statements)
 			{
-				var queryAggregation = QueryAggregation.CreateFrom(statement);
-				tableQuery.unfilteredItems.Add(queryAggregation);
+				tableQuery.unfilteredItems.Add(QueryAggregation.CreateFrom(statement));
 			}
 			return tableQuery;
 		}
@@ -40,8 +39,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 				var queryAggregation = unfilteredItems.Where(item => item.RawSql == statement.RawSql).FirstOrDefault();
 				if (queryAggregation == null)
 				{
-					queryAggregation = QueryAggregation.CreateFrom(statement);
-					unfilteredItems.Add(queryAggregation);
+					unfilteredItems.Add(QueryAggregation.CreateFrom(statement));
 					if (unfilteredItems.Count == 1)
 						ReportItemsCollection.View.MoveCurrentToFirst();
 				}

@@ -22,8 +22,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 				// ReSharper disable LoopCanBeConvertedToQuery
 				var queryAggregation = unfilteredItems.FirstOrDefault(item => item.RawSql == statement.RawSql);
 				if (queryAggregation == null) {
-					queryAggregation = QueryAggregation.CreateFrom(statement);
-					unfilteredItems.Add(queryAggregation);
+					unfilteredItems.Add(QueryAggregation.CreateFrom(statement));
 				}
 				else
 				{
@@ -41,8 +40,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 			};
 			foreach (var statement in snapshot.Statements)
 			{
-				var queryAggregation = QueryAggregation.CreateFrom(statement);
-				urlQuery.unfilteredItems.Add(queryAggregation);
+				urlQuery.unfilteredItems.Add(QueryAggregation.CreateFrom(statement));
 			}
 			return urlQuery;
 		}

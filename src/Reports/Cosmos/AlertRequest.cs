@@ -45,8 +45,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 
 				if (requestAggregation == null)
 				{
-					requestAggregation = RequestAggregation.CreateFrom(operation);
-					unfilteredItems.Add(requestAggregation);
+					unfilteredItems.Add(RequestAggregation.CreateFrom(operation));
 					if (unfilteredItems.Count == 1)
 						ReportItemsCollection.View.MoveCurrentToFirst();
 				}

@@ -26,8 +26,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 			};
 			foreach (var request in snapshot.Requests)
 			{
-				var requestAggregation = RequestAggregation.CreateFrom(request);
-				collectionRequest.unfilteredItems.Add(requestAggregation);
+				collectionRequest.unfilteredItems.Add(RequestAggregation.CreateFrom(request));
 			}
 			return collectionRequest;
 		}
@@ -44,8 +43,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 
 				if (requestAggregation == null)
 				{
-					requestAggregation = RequestAggregation.CreateFrom(operation);
-					unfilteredItems.Add(requestAggregation);
+					unfilteredItems.Add(RequestAggregation.CreateFrom(operation));
 					if (unfilteredItems.Count == 1)
 						ReportItemsCollection.View.MoveCurrentToFirst();
 				}

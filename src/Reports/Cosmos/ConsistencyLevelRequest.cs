@@ -25,8 +25,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 
                 if (aggregation == null) // new statement?
                 {
-                    aggregation = RequestAggregation.CreateFrom(statement);
-                    unfilteredItems.Add(aggregation);
+                    unfilteredItems.Add(RequestAggregation.CreateFrom(statement));
                     continue;
                 }
                 aggregation.UpdateFrom(statement);
@@ -42,8 +41,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
             };
             foreach (var requestSnapshot in snapshot.Requests)
             {
-                var requestAggregation = RequestAggregation.CreateFrom(requestSnapshot);
-                consistencyLevelRequest.unfilteredItems.Add(requestAggregation);
+                consistencyLevelRequest.unfilteredItems.Add(RequestAggregation.CreateFrom(requestSnapshot));
             }
             return consistencyLevelRequest;
 

@@ -29,8 +29,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
             };
             foreach (var requestSnapshot in snapshot.Requests)
             {
-                var requestAggregation = RequestAggregation.CreateFrom(requestSnapshot);
-                methodRequest.unfilteredItems.Add(requestAggregation);
+                methodRequest.unfilteredItems.Add(RequestAggregation.CreateFrom(requestSnapshot));
             }
             return methodRequest;
         }
@@ -45,8 +44,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 
                 if (existing == null)
                 {
-                    existing = RequestAggregation.CreateFrom(operation);
-                    unfilteredItems.Add(existing);
+                    unfilteredItems.Add(RequestAggregation.CreateFrom(operation));
                     if (unfilteredItems.Count == 1)
                         ReportItemsCollection.View.MoveCurrentToFirst();
                     continue;

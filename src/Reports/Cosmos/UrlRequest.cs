@@ -27,8 +27,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 					.FirstOrDefault();
 				if (target == null)
 				{
-					target = RequestAggregation.CreateFrom(operation);
-					unfilteredItems.Add(target);
+					unfilteredItems.Add(RequestAggregation.CreateFrom(operation));
 
 					if (unfilteredItems.Count == 1)
 						ReportItemsCollection.View.MoveCurrentToFirst();
@@ -48,8 +47,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports.Cosmos
 			};
 			foreach (var operation in snapshot.Requests)
 			{
-				var request = RequestAggregation.CreateFrom(operation);
-				result.unfilteredItems.Add(request);
+				result.unfilteredItems.Add(RequestAggregation.CreateFrom(operation));
 			}
 			return result;
 		}
