@@ -36,12 +36,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 
         public void ExportXml(string file)
         {
-            var element = ExportReportToXml();
-
-
-
-            var xd = new XDocument(element);
-            xd.Save(file);
+            new XDocument(ExportReportToXml()).Save(file);
         }
 
 	    public string ExportReportToJsonString()

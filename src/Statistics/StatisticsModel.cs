@@ -72,8 +72,7 @@ namespace HibernatingRhinos.Profiler.Client.Statistics
             if (DateTime.Now - lastUpdate < TimeSpan.FromSeconds(5))
                 return;
             lastUpdate = DateTime.Now;
-            StatisticsSnapshot[] sets = backendBridge.Notifications.GetStatisticsSnapshots();
-            AllStatistics = sets;
+            AllStatistics = backendBridge.Notifications.GetStatisticsSnapshots();
             SetCurrentStatistics();
             NotifyOfPropertyChange(() => ShouldRemindToEnableStatistics);
             NotifyOfPropertyChange(() => CanNavigate);
