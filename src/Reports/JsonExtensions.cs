@@ -8,7 +8,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 	public static class JsonExtensions
 	{
         [CLSCompliant(false)]
-        public static void WriteJson(this JToken obj, TextWriter writer)
+        public static void WriteJson(this JToken token, TextWriter writer)
 		{
 			var jsonWriter = new JsonTextWriter(writer)
 			{
@@ -16,7 +16,7 @@ namespace HibernatingRhinos.Profiler.Client.Reports
 				IndentChar = '\t',
 				Formatting = Formatting.Indented
 			};
-			obj.WriteTo(jsonWriter);
+			token.WriteTo(jsonWriter);
 			jsonWriter.Flush();
 			writer.Flush();
 		}
