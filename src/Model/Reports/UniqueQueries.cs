@@ -143,9 +143,9 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 
         public void Sort(string columnName)
         {
-            CurrentSort.SortColumnResolver = DataGridColumnDictionary.Resolve(columnName);
+            CurrentSort.SortColumnResolver = columnResolversRegistry.Resolve(columnName);
             CurrentSort.ColumnName = columnName;
-            unfilteredQueries = new ObservableCollection<QueryAggregation>(ListSorter.Sort(unfilteredQueries, CurrentSort));
+            unfilteredQueries = new ObservableCollection<QueryAggregation>(sorter.Sort(unfilteredQueries, CurrentSort));
             unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
         }
 
@@ -153,7 +153,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
         {
             if (!CurrentSort.IsUndefined)
             {
-                unfilteredQueries = new ObservableCollection<QueryAggregation>(ListSorter.Sort(unfilteredQueries, CurrentSort));
+                unfilteredQueries = new ObservableCollection<QueryAggregation>(sorter.Sort(unfilteredQueries, CurrentSort));
                 unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
             }
         }
