@@ -28,11 +28,9 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sorting
 
 		public int Compare(T x, T y)
 		{
-			var value1KeyValuePair = SortColumnResolver(x);
-			var value1 = value1KeyValuePair.Value;
+			var value1 = SortColumnResolver(x).Value;
 
-			var value2Keyvaluepair = SortColumnResolver(y);
-			var value2 = value2Keyvaluepair.Value;
+			var value2 = SortColumnResolver(y).Value;
 
 			var comparable1 = value1 as IComparable;
 			var comparable2 = value2 as IComparable;
