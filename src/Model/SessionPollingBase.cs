@@ -23,9 +23,9 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				Timer.Tick -= TimerTicked;
 				return;
 			}
-			foreach (var sessionId in sessions)
+			foreach (var session in sessions)
 			{
-				Update(getSnapshot(sessionId));
+				Update(getSnapshot(session));
 			}
 			if (state == PollingState.NotFinalized)
 				state = PollingState.Finalized;
