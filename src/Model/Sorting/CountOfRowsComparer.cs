@@ -14,38 +14,38 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sorting
 
       public int Compare(object x, object y)
       {
-         int[] firstDurations = x as int[];
-         int[] secondDurations = y as int[];
-         if (firstDurations == null || secondDurations == null)
+         int[] firstRowCounts = x as int[];
+         int[] secondRowCounts = y as int[];
+         if (firstRowCounts == null || secondRowCounts == null)
          {
             throw new System.InvalidOperationException("Object type must be int[]");
          }
-         int duration1 = 0;
-         if (firstDurations.Length == 0)
+         int rowCount1 = 0;
+         if (firstRowCounts.Length == 0)
          {
-            duration1 = (direction == ListSortDirection.Ascending) ? int.MaxValue : -1;
+            rowCount1 = (direction == ListSortDirection.Ascending) ? int.MaxValue : -1;
          }
          else
          {
-            foreach (int count in firstDurations)
+            foreach (int count in firstRowCounts)
             {
-               duration1 += count;
+               rowCount1 += count;
             }
          }
 
-         int duration2 = 0;
-         if (secondDurations.Length == 0)
+         int rowCount2 = 0;
+         if (secondRowCounts.Length == 0)
          {
-            duration2 = (direction == ListSortDirection.Ascending) ? int.MaxValue : -1;
+            rowCount2 = (direction == ListSortDirection.Ascending) ? int.MaxValue : -1;
          }
          else
          {
-            foreach (int count in secondDurations)
+            foreach (int count in secondRowCounts)
             {
-               duration2 += count;
+               rowCount2 += count;
             }
          }
-         return duration1 - duration2;
+         return rowCount1 - rowCount2;
       }
    }
 }
