@@ -316,16 +316,16 @@ namespace HibernatingRhinos.Profiler.Client.Model
 
 		public override void TimerTicked(object sender, EventArgs e)
 		{
-			var backendNotitication = backend.Notifications.GetBackendNotificationsSinceLastRequest(backendNotificationsEtag + 1);
-			if (backendNotitication == null || backendNotitication.Etag == backendNotificationsEtag)
+			var backendNotification = backend.Notifications.GetBackendNotificationsSinceLastRequest(backendNotificationsEtag + 1);
+			if (backendNotification == null || backendNotification.Etag == backendNotificationsEtag)
 				return;
-			if (backendNotitication.Etag > backendNotificationsEtag)
-				backendNotificationsEtag = backendNotitication.Etag;
+			if (backendNotification.Etag > backendNotificationsEtag)
+				backendNotificationsEtag = backendNotification.Etag;
 			var sessions = new List<Session>();
-			if (backendNotitication.ChangedSessions != null)
+			if (backendNotification.ChangedSessions != null)
 			{
 				Session oldSession;
-				foreach (var changedSession in backendNotitication.ChangedSessions)
+				foreach (var changedSession in backendNotification.ChangedSessions)
 				{
 					if (SessionsHolder.TryGetValue(changedSession.InternalId, out oldSession))
 						changedSession.Statements = oldSession.Statements;
@@ -334,10 +334,10 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				}
 			}
 
-			if (backendNotitication.ChangedStatements != null && backendNotitication.ChangedStatements.Any())
+			if (backendNotification.ChangedStatements != null && backendNotification.ChangedStatements.Any())
 			{
 				Session changedStatementSession = null;
-				var statements = backendNotitication.ChangedStatements.ToArray();
+				var statements = backendNotification.ChangedStatements.ToArray();
 				for (int i = 0; i < statements.Length; i++)
 				{
 					var changedStatement = statements[i];
@@ -359,9 +359,9 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				OnSessionChanged(session);
 			}
 
-			if (backendNotitication.AttachedApplicationsStatus != null)
+			if (backendNotification.AttachedApplicationsStatus != null)
 			{
-				foreach (var instance in backendNotitication.AttachedApplicationsStatus)
+				foreach (var instance in backendNotification.AttachedApplicationsStatus)
 				{
 					OnApplicationStatusChanged(instance);
 				}
@@ -379,13 +379,13 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				return;
 			}
 			new Thread(MoveWindowEx) { IsBackground = true }.Start();
-			var appInstances = AttachedApplications.FirstOrDefault(x => x.Name == information.Name);
-			if (appInstances == null)
+			var attachedApplication = AttachedApplications.FirstOrDefault(x => x.Name == information.Name);
+			if (attachedApplication == null)
 			{
-				appInstances = new AttachedApplication(this, information.Name);
-				AttachedApplications.Add(appInstances);
+				attachedApplication = new AttachedApplication(this, information.Name);
+				AttachedApplications.Add(attachedApplication);
 			}
-			appInstances.RegisterNewInstance(information.Id);
+			attachedApplication.RegisterNewInstance(information.Id);
 		}
 
 		private static void MoveWindowEx()
