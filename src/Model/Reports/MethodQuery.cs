@@ -92,22 +92,22 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 			foreach (var statement in snapshot.Statements)
 			{
-				var foundSnapshot = unfilteredStatements.Where(item => item.RawSql == statement.RawSql).FirstOrDefault();
-				if(foundSnapshot == null)
+				var aggregation = unfilteredStatements.Where(item => item.RawSql == statement.RawSql).FirstOrDefault();
+				if(aggregation == null)
 				{
-					foundSnapshot = QueryAggregation.CreateFrom(statement);
-					unfilteredStatements.Add(foundSnapshot);
-					unsortedStatements.Add(foundSnapshot);
+					aggregation = QueryAggregation.CreateFrom(statement);
+					unfilteredStatements.Add(aggregation);
+					unsortedStatements.Add(aggregation);
 				}
 				else
 				{
-					var oldCount = foundSnapshot.Count;
-					var oldAverageDuration = foundSnapshot.AverageDuration;
+					var oldCount = aggregation.Count;
+					var oldAverageDuration = aggregation.AverageDuration;
 					
-					foundSnapshot.UpdateFrom(statement);
+					aggregation.UpdateFrom(statement);
 
-					var mustRefreshSort = oldCount != foundSnapshot.Count ||
-						oldAverageDuration != foundSnapshot.AverageDuration;
+					var mustRefreshSort = oldCount != aggregation.Count ||
+						oldAverageDuration != aggregation.AverageDuration;
 					if (mustRefreshSort == false) continue;
 
 					SortBySelectedColumn();

@@ -63,9 +63,9 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 			foreach (var snapshot in snapshots)
 			{
 				var shot = snapshot;
-				var methods = StatementsByMethod.Where(x => x.FullName == shot.FullName)
+				var methodQuery = StatementsByMethod.Where(x => x.FullName == shot.FullName)
 					.FirstOrDefault();
-				if (methods == null)
+				if (methodQuery == null)
 				{
 					StatementsByMethod.Add(MethodQuery.CreateFrom(
                         snapshot, 
@@ -75,7 +75,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 				}
 				else
 				{
-					methods.UpdateFrom(snapshot);
+					methodQuery.UpdateFrom(snapshot);
 				}
 			}
 		}
