@@ -132,13 +132,13 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sessions
 
 			HandleStatementsOrFiltersChanging();
 		}
-        private List<IStatementModel> unsortedfilteredView;
+        private List<IStatementModel> unsortedFilteredView;
         private List<IStatementModel> filteredView;
 
         public void Sort(string columnName)
         {
             if(CurrentSort.IsUndefined)
-            unsortedfilteredView= filteredView;
+            unsortedFilteredView= filteredView;
             CurrentSort.SortColumnResolver = columnResolvers.Resolve(columnName);
             CurrentSort.ColumnName = columnName;
 
