@@ -82,9 +82,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Filtering
 			var aggregation = snapshot as QueryAggregation;
 			if (aggregation != null)
 			{
-				IList<RelatedSessionSpecification> specifications = aggregation.RelatedSessions;
-
-				var sessions = (from rss in specifications
+				var sessions = (from rss in aggregation.RelatedSessions
 				                select ApplicationModel.Sessions.FirstOrDefault(x => x.Id.Equals(rss.SessionId))).Where(
 					sessionModel => !ReferenceEquals(sessionModel, null)).ToList();
 				return sessions.Select(IsValidSession).Any(result => result);

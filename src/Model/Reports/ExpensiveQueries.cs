@@ -61,16 +61,14 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
             {
                 if(CurrentSort.IsUndefined)
                 {
-                    var result = new ObservableCollection<QueryAggregation>(
+                    return new ObservableCollection<QueryAggregation>(
                         unfilteredQueries.Where(x => filterService.FilterStatement(x))
                             .OrderByDescending(x => x.AverageDuration));
-                    return result;
                 }
                 else 
                 {
-                    var result = new ObservableCollection<QueryAggregation>(
+                    return new ObservableCollection<QueryAggregation>(
                         unfilteredQueries.Where(x => filterService.FilterStatement(x)));
-                    return result;
                 }
             }
         }
@@ -133,7 +131,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 
         public override XElement ExportReport()
         {
-            var expensiveQueries = new XElement(Namespace + "expensive-queries",
+            return new XElement(Namespace + "expensive-queries",
                                                 from x in unfilteredQueries
                                                 select
                                                     new XElement(Namespace + "query",
@@ -146,8 +144,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
                                                         new XElement(Namespace + "formatted-sql", x.FormattedSql)
                                                         )
                                                 );
-
-            return expensiveQueries;
         }
 
         public override string JsonReportName => "expensiveQueries";

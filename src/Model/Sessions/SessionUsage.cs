@@ -146,10 +146,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sessions
       CurrentSort.SortColumnResolver = columnResolvers.Resolve(columnName);
       CurrentSort.ColumnName = columnName;
 
-      List<KeyValuePair<AlertInformation, int>> sorted =
-        sorter.Sort(aggregatedAlerts.ToList(), CurrentSort);
-
-      aggregatedAlerts = sorted.ToDictionary(x => x.Key, x => x.Value);
+      aggregatedAlerts = sorter.Sort(aggregatedAlerts.ToList(), CurrentSort).ToDictionary(x => x.Key, x => x.Value);
     }
 
     public void CancelSorting()
