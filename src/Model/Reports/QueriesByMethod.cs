@@ -62,8 +62,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 			foreach (var snapshot in snapshots)
 			{
-				var shot = snapshot;
-				var methodQuery = StatementsByMethod.Where(x => x.FullName == shot.FullName)
+				var methodQuery = StatementsByMethod.Where(x => x.FullName == snapshot.FullName)
 					.FirstOrDefault();
 				if (methodQuery == null)
 				{

@@ -75,8 +75,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 		    foreach (var snapshot in snapshots)
 		    {
-		        var query = snapshot;
-		        var oldQuery = unfilteredQueries.Where(x => x.RawSql == query.RawSql).FirstOrDefault();
+		        var oldQuery = unfilteredQueries.Where(x => x.RawSql == snapshot.RawSql).FirstOrDefault();
 		        if (oldQuery != null)
 		        {
                     var oldCount = oldQuery.Count;
