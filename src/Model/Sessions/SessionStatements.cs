@@ -11,7 +11,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Sessions
 {
 	public class StatementsChangedEventArgs : EventArgs
 	{
-		public bool HasPolledForStatments { get; set; }
+		public bool HasPolledForStatements { get; set; }
 	}
 
 
