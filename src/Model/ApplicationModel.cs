@@ -150,8 +150,7 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				sessionToUpdate = Sessions.FirstOrDefault(item => item.Id == updatedSession.InternalId);
 				if (sessionToUpdate == null)
 				{
-					var model = new SessionModel(backend, FilterService, updatedSession, this);
-					Sessions.Add(model);
+					Sessions.Add(new SessionModel(backend, FilterService, updatedSession, this));
 					return;
 				}
 				sessionToUpdate.Update(updatedSession);

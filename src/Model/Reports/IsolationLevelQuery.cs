@@ -56,8 +56,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 			get
 			{
-				var filteredStatements = unfilteredStatements.Where(x => filterService.FilterStatement(x));
-				return new ObservableCollection<QueryAggregation>(filteredStatements);
+				return new ObservableCollection<QueryAggregation>(unfilteredStatements.Where(x => filterService.FilterStatement(x)));
 			}
 		}
 

@@ -30,9 +30,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 
         public virtual void ExportXml(string file)
         {
-            var xElement = ExportReport();
-            var xDocument = new XDocument(xElement);
-            xDocument.Save(file);
+            new XDocument(ExportReport()).Save(file);
         }
 
         public abstract XElement ExportReport();

@@ -47,8 +47,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		{
 			get
 			{
-				var statements=  unfilteredStatements.Where(x => filterService.FilterStatement(x));
-				return new ObservableCollection<QueryAggregation>(statements);
+				return new ObservableCollection<QueryAggregation>(unfilteredStatements.Where(x => filterService.FilterStatement(x)));
 			}
 		}
 
