@@ -103,7 +103,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 				return queryToIndex[queryAgg] = queryCount++;
 			}
 
-			var xml = new XElement(
+			return new XElement(
 				Namespace + "queries-by-method",
 				from x in StatementsByMethod 
 				select new XElement(Namespace + "method",
@@ -122,8 +122,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 						)
 					)
 				);
-
-			return xml;
 		} 
 
 		public override string JsonReportName
@@ -145,7 +143,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 				return queryToIndex[queryAgg] = queryCount++;
 			}
 
-			var json = new JArray(
+			return new JArray(
 				from x in StatementsByMethod 
 				select new JObject(
 					new JProperty("fullName", x.FullName),
@@ -164,8 +162,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 					))
 				)
 			);
-
-			return json;
 		}
 	}
 }

@@ -82,7 +82,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 
 		public override XElement ExportReport()
 		{
-			var element = new XElement(Namespace + "queries-by-url",
+			return new XElement(Namespace + "queries-by-url",
 				new XAttribute("url-count", StatementsByUrl.Count),
 				StatementsByUrl.Select
 					(x => new XElement(Namespace + "url",
@@ -100,7 +100,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 				                )
 					)
 				);
-			return element;
 		}
 
 		public override string JsonReportName
@@ -111,7 +110,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		[CLSCompliant(false)]
 		protected override JContainer ExportReportToJson()
 		{
-			var queriesByUrlArray = new JArray(StatementsByUrl.Select(x =>
+			return new JArray(StatementsByUrl.Select(x =>
 				new JObject(
 					new JProperty("url", x.Url),
 					new JProperty("statementCount", x.Statements.Count),
@@ -129,7 +128,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 						)
 					)
 				));
-			return queriesByUrlArray;
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 
 		public override XElement ExportReport()
 		{
-            var xml = new XElement(
+            return new XElement(
                 Namespace + "unique-queries",
 				from q in unfilteredQueries
                 select new XElement(Namespace + "query",
@@ -113,8 +113,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
                     new XElement(Namespace + "formatted-sql", q.FormattedSql)
                 )
             );
-
-            return xml;
 		}
 
 		public override string JsonReportName
@@ -125,7 +123,7 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 		[CLSCompliant(false)]
 		protected override JContainer ExportReportToJson()
 		{
-			var json = new JArray(
+			return new JArray(
 				from x in unfilteredQueries 
 				select new JObject(
 					new JProperty("averageDuration", x.AverageDuration),
@@ -136,8 +134,6 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 					new JProperty("formattedSql", x.FormattedSql)
 				)
 			);
-
-			return json;
 		}
 
         public void Sort(string columnName)
