@@ -19,8 +19,8 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
         private ObservableCollection<QueryAggregation> unfilteredQueries = new ObservableCollection<QueryAggregation>();        
         private QueryAggregation currentQueryAggregation;
 
-        public ExpensiveQueries(Func<IEnumerable<QueryAggregationSnapshot>> getSnapshot, FilterServiceModel filterservice, ITrackingService trackingService)
-            :base(trackingService, getSnapshot, filterservice)
+        public ExpensiveQueries(Func<IEnumerable<QueryAggregationSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+            :base(trackingService, getSnapshot, filterService)
         {
             DisplayName = "Expensive Queries";
             unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;

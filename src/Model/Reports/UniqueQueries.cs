@@ -14,8 +14,8 @@ namespace HibernatingRhinos.Profiler.Client.Model.Reports
 	[Serializable]
 	public class UniqueQueries : Report<IEnumerable<QueryAggregationSnapshot>>
 	{
-		public UniqueQueries(Func<IEnumerable<QueryAggregationSnapshot>> getSnapshot, FilterServiceModel filterservice, ITrackingService trackingService)
-			: base(trackingService, getSnapshot, filterservice)
+		public UniqueQueries(Func<IEnumerable<QueryAggregationSnapshot>> getSnapshot, FilterServiceModel filterService, ITrackingService trackingService)
+			: base(trackingService, getSnapshot, filterService)
 		{
             DisplayName = "Unique Queries";
 		    unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
