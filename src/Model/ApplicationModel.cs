@@ -309,8 +309,7 @@ namespace HibernatingRhinos.Profiler.Client.Model
 				report.TimerTicked(this, EventArgs.Empty);
 				model.Add(report.ExportReport());
 			}
-			var document = new XDocument(model);
-			document.Save(file);
+			new XDocument(model).Save(file);
 		}
 
 		public override void TimerTicked(object sender, EventArgs e)
